@@ -14,8 +14,8 @@ namespace MultiStrategy
     public class Binance
     {
         private static string userAgent = "Mozilla/5.0 (Windows NT 6.1) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/41.0.2228.0 Safari/537.36";
-        private static string ApiUrl = "https://api.binance.com";
-        private static string ApiUrlFut = "https://fapi.binance.com";
+        private static string ApiUrl = System.Configuration.ConfigurationManager.AppSettings["ApiUrl"] ?? "https://api.binance.com";
+        private static string ApiUrlFut = System.Configuration.ConfigurationManager.AppSettings["ApiUrlFut"] ?? "https://fapi.binance.com";
 
 
         private static string ApiKey_;

@@ -161,76 +161,83 @@ namespace MultiStrategy
             op.RestoreDirectory = true;
             if (op.ShowDialog() == DialogResult.OK)
             {
-                string fname = op.FileName;
-                try
+                LoadTable(op.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Загружает таблицу настроек из файла, выбранного в button7_Click.
+        /// </summary>
+        private void LoadTable(string fname)
+        {
+            try
+            {
+                DataGridViewComboBoxColumn cbx = dataGridView1.Columns[0] as DataGridViewComboBoxColumn;
+                int pp = 0;
+                // Pairs are appended to the combo column on every load, so the list grows with
+                // duplicates each time this runs.
+                foreach (string s in symbolsAll)
                 {
-                    DataGridViewComboBoxColumn cbx = dataGridView1.Columns[0] as DataGridViewComboBoxColumn;
-                    int pp = 0;
-                    // Pairs are appended to the combo column on every load, so the list grows with
-                    // duplicates each time this runs.
-                    foreach (string s in symbolsAll)
-                    {
-                        cbx.Items.Add(s);
-                        pp++;
-                    }
-                    // Existing rows are cleared before loading, so the file fully replaces the
-                    // current table instead of merging with it.
-                    if (dataGridView1.Rows.Count > 0) dataGridView1.Rows.Clear();
-                    string[] strs = File.ReadAllLines(fname, Encoding.UTF8);
-                    if (strs.Length != 0)
-                    {
-                        for (int i = 0; i < strs.Length; i++)
-                            if (strs[i] != "")
+                    cbx.Items.Add(s);
+                    pp++;
+                }
+                // Existing rows are cleared before loading, so the file fully replaces the
+                // current table instead of merging with it.
+                if (dataGridView1.Rows.Count > 0) dataGridView1.Rows.Clear();
+                string[] strs = File.ReadAllLines(fname, Encoding.UTF8);
+                if (strs.Length != 0)
+                {
+                    for (int i = 0; i < strs.Length; i++)
+                        if (strs[i] != "")
+                        {
+                            // Each line holds one grid row with fields joined by '#'; at least
+                            // 25 fields are expected, and a shorter line throws and ends the
+                            // whole load with the error box.
+                            string[] str = strs[i].Split('#');
+                            if (!cbx.Items.Contains(str[0]))
                             {
-                                // Each line holds one grid row with fields joined by '#'; at least
-                                // 25 fields are expected, and a shorter line throws and ends the
-                                // whole load with the error box.
-                                string[] str = strs[i].Split('#');
-                                if (!cbx.Items.Contains(str[0]))
-                                {
-                                    MessageBox.Show("В перечне доступных пар нет " + str[0] + "\n" +
-                                        "Перенастройте торговую пару");
-                                    // An unknown pair is blanked rather than dropped, so the row's
-                                    // other settings still load and the user can pick a valid pair
-                                    // in the grid.
-                                    str[0] = "";
-                                }
-                                dataGridView1.Rows.Add();
-                                // Row i matches line i only while no earlier line was skipped;
-                                // after an empty line, the index points past the rows actually
-                                // added and the write throws.
-                                dataGridView1[0, i].Value = str[0];
-                                dataGridView1[1, i].Value = str[1];
-                                dataGridView1[2, i].Value = str[2];
-                                dataGridView1[3, i].Value = str[3];
-                                dataGridView1[4, i].Value = str[4];
-                                dataGridView1[5, i].Value = str[5];
-                                dataGridView1[6, i].Value = str[6];
-                                dataGridView1[7, i].Value = str[7];
-                                dataGridView1[8, i].Value = str[8];
-                                dataGridView1[9, i].Value = str[9];
-                                dataGridView1[10, i].Value = str[10];
-                                dataGridView1[11, i].Value = str[11];
-                                dataGridView1[12, i].Value = str[12];
-                                dataGridView1[13, i].Value = str[13];
-                                dataGridView1[14, i].Value = str[14];
-                                dataGridView1[15, i].Value = str[15];
-                                dataGridView1[16, i].Value = str[16];
-                                dataGridView1[17, i].Value = str[17];
-                                dataGridView1[18, i].Value = str[18];
-                                dataGridView1[19, i].Value = str[19];
-                                dataGridView1[20, i].Value = str[20];
-                                dataGridView1[21, i].Value = str[21];
-                                dataGridView1[22, i].Value = str[22];
-                                dataGridView1[23, i].Value = str[23];
-                                dataGridView1[24, i].Value = str[24];
+                                MessageBox.Show("В перечне доступных пар нет " + str[0] + "\n" +
+                                    "Перенастройте торговую пару");
+                                // An unknown pair is blanked rather than dropped, so the row's
+                                // other settings still load and the user can pick a valid pair
+                                // in the grid.
+                                str[0] = "";
                             }
-                    }
+                            dataGridView1.Rows.Add();
+                            // Row i matches line i only while no earlier line was skipped;
+                            // after an empty line, the index points past the rows actually
+                            // added and the write throws.
+                            dataGridView1[0, i].Value = str[0];
+                            dataGridView1[1, i].Value = str[1];
+                            dataGridView1[2, i].Value = str[2];
+                            dataGridView1[3, i].Value = str[3];
+                            dataGridView1[4, i].Value = str[4];
+                            dataGridView1[5, i].Value = str[5];
+                            dataGridView1[6, i].Value = str[6];
+                            dataGridView1[7, i].Value = str[7];
+                            dataGridView1[8, i].Value = str[8];
+                            dataGridView1[9, i].Value = str[9];
+                            dataGridView1[10, i].Value = str[10];
+                            dataGridView1[11, i].Value = str[11];
+                            dataGridView1[12, i].Value = str[12];
+                            dataGridView1[13, i].Value = str[13];
+                            dataGridView1[14, i].Value = str[14];
+                            dataGridView1[15, i].Value = str[15];
+                            dataGridView1[16, i].Value = str[16];
+                            dataGridView1[17, i].Value = str[17];
+                            dataGridView1[18, i].Value = str[18];
+                            dataGridView1[19, i].Value = str[19];
+                            dataGridView1[20, i].Value = str[20];
+                            dataGridView1[21, i].Value = str[21];
+                            dataGridView1[22, i].Value = str[22];
+                            dataGridView1[23, i].Value = str[23];
+                            dataGridView1[24, i].Value = str[24];
+                        }
                 }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("Ошибка загрузки файла настроек\n" + ex.Message + "\n");
-                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Ошибка загрузки файла настроек\n" + ex.Message + "\n");
             }
         }
 
@@ -242,46 +249,53 @@ namespace MultiStrategy
             saveFileDialog1.RestoreDirectory = true;
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                string fname = saveFileDialog1.FileName;
-                string str = "";
-                try
-                {
-                    // A cell in columns 1 to 24 that is null makes ToString throw, and the catch
-                    // then abandons the whole save with nothing written.
-                    for (int i = 0; i < dataGridView1.RowCount; i++)
-                        if (dataGridView1[0, i].Value != null)
+                SaveTable(saveFileDialog1.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Сохраняет таблицу настроек в файл, выбранный в button6_Click.
+        /// </summary>
+        private void SaveTable(string fname)
+        {
+            string str = "";
+            try
+            {
+                // A cell in columns 1 to 24 that is null makes ToString throw, and the catch
+                // then abandons the whole save with nothing written.
+                for (int i = 0; i < dataGridView1.RowCount; i++)
+                    if (dataGridView1[0, i].Value != null)
+                    {
+                        // Rows whose pair is not in the known symbol list are left out of the
+                        // file, which keeps every saved line loadable by the pair check on
+                        // load.
+                        if (symbolsAll.Contains(dataGridView1[0, i].Value.ToString()))
                         {
-                            // Rows whose pair is not in the known symbol list are left out of the
-                            // file, which keeps every saved line loadable by the pair check on
-                            // load.
-                            if (symbolsAll.Contains(dataGridView1[0, i].Value.ToString()))
-                            {
-                                // The trailing '#' makes Split return an extra empty last field,
-                                // so a saved line yields 26 parts, of which the first 25 are read
-                                // back.
-                                str = str + dataGridView1[0, i].Value.ToString() + "#" +
-                                dataGridView1[1, i].Value.ToString() + "#" + dataGridView1[2, i].Value.ToString() + "#" +
-                                dataGridView1[3, i].Value.ToString() + "#" + dataGridView1[4, i].Value.ToString() + "#" +
-                                dataGridView1[5, i].Value.ToString() + "#" + dataGridView1[6, i].Value.ToString() + "#" +
-                                dataGridView1[7, i].Value.ToString() + "#" + dataGridView1[8, i].Value.ToString() + "#" +
-                                dataGridView1[9, i].Value.ToString() + "#" + dataGridView1[10, i].Value.ToString() + "#" +
-                                dataGridView1[11, i].Value.ToString() + "#" + dataGridView1[12, i].Value.ToString() + "#" +
-                                dataGridView1[13, i].Value.ToString() + "#" + dataGridView1[14, i].Value.ToString() + "#" +
-                                dataGridView1[15, i].Value.ToString() + "#" + dataGridView1[16, i].Value.ToString() + "#" +
-                                dataGridView1[17, i].Value.ToString() + "#" + dataGridView1[18, i].Value.ToString() + "#" +
-                                dataGridView1[19, i].Value.ToString() + "#" + dataGridView1[20, i].Value.ToString() + "#" +
-                                dataGridView1[21, i].Value.ToString() + "#" + dataGridView1[22, i].Value.ToString() + "#" +
-                                dataGridView1[23, i].Value.ToString() + "#" + dataGridView1[24, i].Value.ToString() +
-                                "#\n";
-                            }
+                            // The trailing '#' makes Split return an extra empty last field,
+                            // so a saved line yields 26 parts, of which the first 25 are read
+                            // back.
+                            str = str + dataGridView1[0, i].Value.ToString() + "#" +
+                            dataGridView1[1, i].Value.ToString() + "#" + dataGridView1[2, i].Value.ToString() + "#" +
+                            dataGridView1[3, i].Value.ToString() + "#" + dataGridView1[4, i].Value.ToString() + "#" +
+                            dataGridView1[5, i].Value.ToString() + "#" + dataGridView1[6, i].Value.ToString() + "#" +
+                            dataGridView1[7, i].Value.ToString() + "#" + dataGridView1[8, i].Value.ToString() + "#" +
+                            dataGridView1[9, i].Value.ToString() + "#" + dataGridView1[10, i].Value.ToString() + "#" +
+                            dataGridView1[11, i].Value.ToString() + "#" + dataGridView1[12, i].Value.ToString() + "#" +
+                            dataGridView1[13, i].Value.ToString() + "#" + dataGridView1[14, i].Value.ToString() + "#" +
+                            dataGridView1[15, i].Value.ToString() + "#" + dataGridView1[16, i].Value.ToString() + "#" +
+                            dataGridView1[17, i].Value.ToString() + "#" + dataGridView1[18, i].Value.ToString() + "#" +
+                            dataGridView1[19, i].Value.ToString() + "#" + dataGridView1[20, i].Value.ToString() + "#" +
+                            dataGridView1[21, i].Value.ToString() + "#" + dataGridView1[22, i].Value.ToString() + "#" +
+                            dataGridView1[23, i].Value.ToString() + "#" + dataGridView1[24, i].Value.ToString() +
+                            "#\n";
                         }
-                    File.WriteAllText(fname, str, Encoding.UTF8);
-                    Savelog("Файл настроек сохранен: " + fname + "\n", Color.Black);
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("Ошибка сохранения файла настроек\n" + ex.Message + "\n");
-                }
+                    }
+                File.WriteAllText(fname, str, Encoding.UTF8);
+                Savelog("Файл настроек сохранен: " + fname + "\n", Color.Black);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Ошибка сохранения файла настроек\n" + ex.Message + "\n");
             }
         }
         #endregion
