@@ -18,7 +18,7 @@ namespace MultiStrategy
             ChannelDown = 0;
 
 
-            if (candles.Count < period)
+            if (candles.Count <= period)
             {
                 ErrorString = "Количество свечей меньше чем период - нет возмжности построить скользящую среднюю\n";
                 return false;
@@ -33,7 +33,7 @@ namespace MultiStrategy
             maximum = candles[1][2];
 
 
-                for (int i = 1; i < period; i++)
+                for (int i = 1; i <= period; i++)
                 {
                     if (candles[i][3] < minimum) minimum = candles[i][3];
                     if (candles[i][2] > maximum) maximum = candles[i][2];
@@ -60,7 +60,7 @@ namespace MultiStrategy
             double[] _posUipisovider;
             double[] _negUipisovider;
 
-            if (candles.Count < period)
+            if (candles.Count <= period)
             {
                 ErrorString = "Количество свечей меньше чем период - нет возмжности построить скользящую среднюю\n";
                 return false;
@@ -153,7 +153,7 @@ namespace MultiStrategy
             high = 0;
 
 
-            if (candles.Count < period)
+            if (candles.Count <= period)
             {
                 ErrorString = "Количество свечей меньше чем период \n";
                 return false;
@@ -188,11 +188,11 @@ namespace MultiStrategy
                 return false;
             }
 
-            for (int i = candles.Count - 1; i > period; i--)
+            for (int i = candles.Count - period; i >= 0; i--)
             {
                 double sum = 0;
 
-                for (int j = i; j > i - period; j--)
+                for (int j = i; j < i + period; j++)
                 {
                     sum = sum + (candles[j][2] - candles[j][3]);
                 }

@@ -54,6 +54,25 @@ namespace MultiStrategy.Tests
         }
 
         [Fact]
+        public void AtrOfIndexZeroAveragesTheNewestBars()
+        {
+            var c = Candles(10, 10, 10, 10);
+            c[0][2] = 14; c[0][3] = 10; c[1][2] = 12; c[1][3] = 10;
+            Assert.True(TA.ATR(c, 2, out double[] atr));
+            Assert.Equal(3, atr[0], 9);
+            Assert.Equal(2, atr[2], 9);
+        }
+
+        [Fact]
+        public void ExactlyPeriodCandlesAreRefusedNotThrown()
+        {
+            var c = Candles(1, 2, 3);
+            Assert.False(TA.RSI(c, 3, out double[] rsi));
+            Assert.False(TA.BollingerBands(c, 3, 2, out double mid, out double low, out double high));
+            Assert.False(TA.PriceChannel(c, 3, out double up, out double down));
+        }
+
+        [Fact]
         public void EmaAndMacdFollowTheTrend()
         {
             var rising = new List<double>();
