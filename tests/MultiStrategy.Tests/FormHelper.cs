@@ -38,14 +38,15 @@ namespace MultiStrategy.Tests
             t.GetField(name, All).SetValue(null, value);
         }
 
-        /// <summary>Waits until the condition holds, failing after the timeout.</summary>
+        /// <summary>Waits until the condition holds, running the form's queued work meanwhile; fails after the timeout.</summary>
         public static void WaitFor(Func<bool> done, int ms = 20000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);
             while (!done())
             {
                 if (DateTime.Now > end) throw new TimeoutException();
-                Thread.Sleep(20);
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(10);
             }
         }
     }
