@@ -409,7 +409,7 @@ namespace MultiStrategy
             if (!precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
             // The quantity is floored to the lot step, so it never exceeds the request. For
             // example, 0.12345 with step 0.001 gives 0.001 * 123 = 0.123.
-            double count = precision[symbol] * Math.Floor(quantity / precision[symbol]);
+            double count = precision[symbol] * Math.Floor(quantity / precision[symbol] + 1e-9);
             // A quantity below the minimum is raised to the minimum. The order can then be larger
             // than requested.
             if (count < min[symbol]) count = min[symbol];
@@ -458,7 +458,7 @@ namespace MultiStrategy
         public static async Task<string> SendOrderMKT(string symbol, string side, double quantity)
         {
             if (!precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
-            double count = precision[symbol] * Math.Floor(quantity / precision[symbol]);
+            double count = precision[symbol] * Math.Floor(quantity / precision[symbol] + 1e-9);
             string cnt = count.ToString("0." + new string('#', 339)).Replace(",", ".");
             if (!price_precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
             string ts = await GenerateTimeStamp();
@@ -908,7 +908,7 @@ namespace MultiStrategy
         public static async Task<string> SendOrderMargin(string symbol, string side, string type, double quantity, double price)
         {
             if (!precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
-            double count = precision[symbol] * Math.Floor(quantity / precision[symbol]);
+            double count = precision[symbol] * Math.Floor(quantity / precision[symbol] + 1e-9);
             if (count < min[symbol]) count = min[symbol];
             string cnt = count.ToString("0." + new string('#', 339)).Replace(",", ".");
             if (!price_precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
@@ -1226,7 +1226,7 @@ namespace MultiStrategy
         public static async Task<string> SendOrderMKTFutures(string symbol, string side, double quantity)
         {
             if (!precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
-            double count = precision[symbol] * Math.Floor(quantity / precision[symbol]);
+            double count = precision[symbol] * Math.Floor(quantity / precision[symbol] + 1e-9);
             string cnt = count.ToString("0." + new string('#', 339)).Replace(",", ".");
             if (!price_precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
             string ts = await GenerateTimeStamp();
@@ -1251,7 +1251,7 @@ namespace MultiStrategy
         public static async Task<string> SendOrderLIMITFutures(string symbol, string side, string type, double quantity, double price)
         {
             if (!precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
-            double count = precision[symbol] * Math.Floor(quantity / precision[symbol]);
+            double count = precision[symbol] * Math.Floor(quantity / precision[symbol] + 1e-9);
             // A futures limit order with the minimum raise and tick rounding, but without the
             // spot-side zero-step guard.
             if (count < min[symbol]) count = min[symbol];
@@ -1284,7 +1284,7 @@ namespace MultiStrategy
         public static async Task<string> SendOrderSTOPFutures(string symbol, string side, double quantity, double price)
         {
             if (!precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
-            double count = precision[symbol] * Math.Floor(quantity / precision[symbol]);
+            double count = precision[symbol] * Math.Floor(quantity / precision[symbol] + 1e-9);
             if (count < min[symbol]) count = min[symbol];
             string cnt = count.ToString("0." + new string('#', 339)).Replace(",", ".");
             if (!price_precision.ContainsKey(symbol)) { ErrorString = "Нет ключа в precision"; return ""; }
@@ -1532,12 +1532,8 @@ namespace MultiStrategy
             public string Symbol { get; set; }
             [JsonProperty("clientOrderId")]
             public string ClientID { get; set; }
-            /// <summary>
-            /// Declared as int, so an orderId beyond the int range fails deserialization. The
-            /// sender then returns "" even though the order was placed.
-            /// </summary>
             [JsonProperty("orderId")]
-            public int ID { get; set; }
+            public long ID { get; set; }
             [JsonProperty("transactTime")]
             public long Time { get; set; }
             [JsonProperty("price")]
@@ -1551,11 +1547,8 @@ namespace MultiStrategy
             public string Symbol { get; set; }
             [JsonProperty("clientOrderId")]
             public string ClientID { get; set; }
-            /// <summary>
-            /// Declared as int, the same as the spot result, with the same effect on a large id.
-            /// </summary>
             [JsonProperty("orderId")]
-            public int ID { get; set; }
+            public long ID { get; set; }
             [JsonProperty("updateTime")]
             public long Time { get; set; }
             [JsonProperty("price")]

@@ -48,8 +48,8 @@ namespace MultiStrategy
                     for (int i = 0; i < orders.Count; i++)
                     {
                         double vol = orders[i].Price;
-                        // Type STOP shows its trigger price; every other type shows Price.
-                        if (orders[i].Type.ToUpper() == "STOP") vol = orders[i].StopPrice;
+                        // Types STOP and STOP_MARKET show their trigger price; every other type shows Price.
+                        if (orders[i].Type.ToUpper() == "STOP" || orders[i].Type.ToUpper() == "STOP_MARKET") vol = orders[i].StopPrice;
                         // The custom format "0." followed by many '#' prints fixed-point with only
                         // the decimals the number has, so small prices such as 0.00001 do not
                         // appear in exponent form.
@@ -474,7 +474,7 @@ namespace MultiStrategy
                         }
                     case "SMA Cross":
                         {
-                            if (period[i] <= 0) { Savelog("Период первой SMA должен быть больше нуля: " + period[i] + "\n", Color.Red); continue; }
+                            if (period2[i] <= 0) { Savelog("Период первой SMA должен быть больше нуля: " + period2[i] + "\n", Color.Red); continue; }
                             int period2x = (int)(param1Exit[i]);
                             if (period2x <= 0) { Savelog("Период второй SMA должен быть больше нуля: " + period2x + "\n", Color.Red); continue; }
                             double[] s;
@@ -810,12 +810,12 @@ namespace MultiStrategy
                         // The short trailing level follows the bid and only moves down. Example
                         // with trail 3: bid 90 gives 92.7, and at bid 80 it becomes 82.4.
                         if (trailPrice[i] == 0) trailPrice[i] = qt.Bid * (1 + (trail[i] / 100)); else { if (trailPrice[i] > (qt.Bid * (1 + (trail[i] / 100)))) trailPrice[i] = (qt.Bid * (1 + (trail[i] / 100))); }
-                        // For a short the lowest candidate level wins.
-                        Savelog("Trailing установлен " + trail[i] + "% (" + trailPrice[i] + ")\n", Color.Green); isSL = true; if (slPrice > trailPrice[i]) slPrice = trailPrice[i];
+                        // For a short the lowest candidate level wins; 0 means no level yet.
+                        Savelog("Trailing установлен " + trail[i] + "% (" + trailPrice[i] + ")\n", Color.Green); isSL = true; if (slPrice == 0 || slPrice > trailPrice[i]) slPrice = trailPrice[i];
                     }
                     else Savelog("Trailing не установлен в настройках\n", Color.Green);
 
-                    if (isStopExit) { Savelog("Стоп-сигнал на выход установлен " + exitPriceFromSell.ToString() + "\n", Color.Green); isSL = true; if (slPrice > exitPriceFromSell) slPrice = exitPriceFromSell; }
+                    if (isStopExit) { Savelog("Стоп-сигнал на выход установлен " + exitPriceFromSell.ToString() + "\n", Color.Green); isSL = true; if (slPrice == 0 || slPrice > exitPriceFromSell) slPrice = exitPriceFromSell; }
                     // For a short the stop must not lie above the band ceiling.
                     if (slPrice == 0) { isSL = false; Savelog("Ни один стоп-сигнал на выход установлен \n", Color.DarkGreen); }
                     else { isSL = true; Savelog("Cтоп-сигнал на выход установлен " + slPrice.ToString() + " (общий)\n", Color.DarkGreen); if (slPrice > PriceMax) { isSL = false; Savelog("Cтоп-сигнал на выход установлен по цене выше максимума - " + PriceMax.ToString() + " (ордер будет установлен, когда цена будет в диапазоне)\n", Color.DarkGreen); } }
@@ -835,12 +835,12 @@ namespace MultiStrategy
                 {
                     trailPrice[i] = 0;
                     bool isContinue = false;
-                    // A market strategy keeps no resting entry orders; any found are cancelled
-                    // through CancellAll, and the pair waits for the next pass.
+                    // A market strategy keeps no resting entry orders; the pair's orders are
+                    // cancelled, and the pair waits for the next pass.
                     if (isMarketEntry && (sellStopCount > 0 || buyStopCount > 0 || sellLimitCount > 0 || buyLimitCount > 0)) 
                     {
                         Savelog("При рыночной сделке есть отложенные ордера - снимаем (" + buyStopCount.ToString() + "/" + sellStopCount.ToString() + "/" + buyLimitCount.ToString() + "/" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
-                        await CancellAll();
+                        await CancellAllSymbol(symbols[i]);
                         continue;
                     }
                     if (isBuy[i] & isLimitEntry)
@@ -850,7 +850,7 @@ namespace MultiStrategy
                         if (sellStopCount > 0 || buyStopCount > 0)
                         {
                             Savelog("При лимитной покупке есть стоп ордера - снимаем (" + buyStopCount.ToString() + "/" + sellStopCount.ToString() + ")\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (buyLimitCount == 0)
@@ -865,7 +865,7 @@ namespace MultiStrategy
                         if (buyLimitCount > 1)
                         {
                             Savelog("Слишком много лимитных ордеров на покупку (" + buyLimitCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (buyLimitCount == 1)
@@ -905,7 +905,7 @@ namespace MultiStrategy
                     if (!isBuy[i] & isLimitEntry && buyLimitCount > 0)
                     {
                         Savelog("Покупка запрещена, но есть лимитный ордер (" + buyLimitCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                        await CancellAll();
+                        await CancellAllSymbol(symbols[i]);
                         continue;
                     }
                     if (isSell[i] & isLimitEntry)
@@ -913,7 +913,7 @@ namespace MultiStrategy
                         if (sellStopCount > 0 || buyStopCount > 0)
                         {
                             Savelog("При лимитной продаже есть стоп ордера - снимаем (" + buyStopCount.ToString() + "/" + sellStopCount.ToString() + ")\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (sellLimitCount == 0)
@@ -927,7 +927,7 @@ namespace MultiStrategy
                         if (sellLimitCount > 1)
                         {
                             Savelog("Слишком много лимитных ордеров на продажу (" + sellLimitCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (sellLimitCount == 1)
@@ -959,7 +959,7 @@ namespace MultiStrategy
                     if (!isSell[i] & isLimitEntry && sellLimitCount > 0)
                     {
                         Savelog("Продажа запрещена, но есть лимитный ордер (" + sellLimitCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                        await CancellAll();
+                        await CancellAllSymbol(symbols[i]);
                         continue;
                     }
                     // A stop strategy while flat keeps no limit orders, so they are cleared first.
@@ -968,7 +968,7 @@ namespace MultiStrategy
                         if (sellLimitCount > 0 || buyLimitCount > 0)
                         {
                             Savelog("При стоп-ордера на покупку есть лимитные ордера ордера - снимаем (" + buyLimitCount.ToString() + "/" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (buyStopCount == 0)
@@ -988,7 +988,7 @@ namespace MultiStrategy
                         if (buyStopCount > 1)
                         {
                             Savelog("Слишком много стоп ордеров на покупку (" + buyStopCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (buyStopCount == 1)
@@ -1023,7 +1023,7 @@ namespace MultiStrategy
                     if (!isBuy[i] & isStopEntry && buyStopCount > 0)
                     {
                         Savelog("Покупка запрещена, но есть стоп ордер (" + buyStopCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                        await CancellAll();
+                        await CancellAllSymbol(symbols[i]);
                         continue;
                     }
                     if (isSell[i] & isStopEntry)
@@ -1031,7 +1031,7 @@ namespace MultiStrategy
                         if (sellLimitCount > 0 || buyLimitCount > 0)
                         {
                             Savelog("При стоп-ордера на продажу есть лимитные ордера ордера - снимаем (" + buyLimitCount.ToString() + "/" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (sellStopCount == 0)
@@ -1051,7 +1051,7 @@ namespace MultiStrategy
                         if (sellStopCount > 1)
                         {
                             Savelog("Слишком много стоп ордеров на продажу (" + sellStopCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                            await CancellAll();
+                            await CancellAllSymbol(symbols[i]);
                             continue;
                         }
                         if (sellStopCount == 1)
@@ -1085,7 +1085,7 @@ namespace MultiStrategy
                     if (!isSell[i] & isStopEntry && sellStopCount > 0)
                     {
                         Savelog("Продажа запрещена, но есть стоп ордер (" + sellStopCount.ToString() + ") - снимаем все ордера\n", Color.DarkRed);
-                        await CancellAll();
+                        await CancellAllSymbol(symbols[i]);
                         continue;
                     }
                     if (isContinue) continue;
@@ -1121,9 +1121,9 @@ namespace MultiStrategy
                             await CancellList(symbols[i], sellLimitID);
                         }
                         bool isResetTP = false;
-                        // More than one take-profit on the closing side is rebuilt as a single
-                        // order.
-                        if (isTP && sellLimitCount != 0 && sellLimitCount > 1)
+                        // No take-profit, or more than one, on the closing side is rebuilt as a
+                        // single order.
+                        if (isTP && sellLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1149,7 +1149,7 @@ namespace MultiStrategy
                         // With no valid stop level, any sell stop on a long is removed.
                         if (!isSL && sellStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + sellStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], sellStopID); }
                         bool isResetSL = false;
-                        if (isSL && sellStopCount != 0 && sellStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && sellStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && sellStopCount == 1)
                         {
                             if (Math.Abs(sellStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + sellStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1184,7 +1184,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], buyLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && buyLimitCount != 0 && buyLimitCount > 1)
+                        if (isTP && buyLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + buyLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1205,7 +1205,7 @@ namespace MultiStrategy
 
                         if (!isSL && buyStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + buyStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], buyStopID); }
                         bool isResetSL = false;
-                        if (isSL && buyStopCount != 0 && buyStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && buyStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && buyStopCount == 1)
                         {
                             if (Math.Abs(buyStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + buyStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1251,7 +1251,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], sellLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && sellLimitCount != 0 && sellLimitCount > 1)
+                        if (isTP && sellLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1272,7 +1272,7 @@ namespace MultiStrategy
 
                         if (!isSL && sellStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + sellStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], sellStopID); }
                         bool isResetSL = false;
-                        if (isSL && sellStopCount != 0 && sellStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && sellStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && sellStopCount == 1)
                         {
                             if (Math.Abs(sellStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + sellStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1315,7 +1315,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], buyLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && buyLimitCount != 0 && buyLimitCount > 1)
+                        if (isTP && buyLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + buyLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1336,7 +1336,7 @@ namespace MultiStrategy
 
                         if (!isSL && buyStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + buyStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], buyStopID); }
                         bool isResetSL = false;
-                        if (isSL && buyStopCount != 0 && buyStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && buyStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && buyStopCount == 1)
                         {
                             if (Math.Abs(buyStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + buyStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1380,7 +1380,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], sellLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && sellLimitCount != 0 && sellLimitCount > 1)
+                        if (isTP && sellLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1401,7 +1401,7 @@ namespace MultiStrategy
 
                         if (!isSL && sellStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + sellStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], sellStopID); }
                         bool isResetSL = false;
-                        if (isSL && sellStopCount != 0 && sellStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && sellStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && sellStopCount == 1)
                         {
                             if (Math.Abs(sellStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + sellStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1444,7 +1444,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], buyLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && buyLimitCount != 0 && buyLimitCount > 1)
+                        if (isTP && buyLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + buyLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1465,7 +1465,7 @@ namespace MultiStrategy
 
                         if (!isSL && buyStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + buyStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], buyStopID); }
                         bool isResetSL = false;
-                        if (isSL && buyStopCount != 0 && buyStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && buyStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && buyStopCount == 1)
                         {
                             if (Math.Abs(buyStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + buyStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1494,7 +1494,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], sellLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && sellLimitCount != 0 && sellLimitCount > 1)
+                        if (isTP && sellLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + sellLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1515,7 +1515,7 @@ namespace MultiStrategy
 
                         if ( !isSL && sellStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + sellStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], sellStopID); }
                         bool isResetSL = false;
-                        if (isSL && sellStopCount != 0 && sellStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && sellStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + sellStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && sellStopCount == 1)
                         {
                             if (Math.Abs(sellStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + sellStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1540,7 +1540,7 @@ namespace MultiStrategy
                             await CancellList(symbols[i], buyLimitID);
                         }
                         bool isResetTP = false;
-                        if (isTP && buyLimitCount != 0 && buyLimitCount > 1)
+                        if (isTP && buyLimitCount != 1)
                         {
                             Savelog("Не соответствие количество ордеров на тейк-профит (" + buyLimitCount.ToString() + ")\n", Color.DarkRed);
                             isResetTP = true;
@@ -1561,7 +1561,7 @@ namespace MultiStrategy
 
                         if (!isSL && buyStopCount > 0) { Savelog("Есть ордер на стоп-лосс, при запрещенном стоп-лоссе (" + buyStopCount.ToString() + ")\n", Color.DarkRed); await CancellList(symbols[i], buyStopID); }
                         bool isResetSL = false;
-                        if (isSL && buyStopCount != 0 && buyStopCount > 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
+                        if (isSL && buyStopCount != 1) { Savelog("Не соответствие количество ордеров на стоп-лосс (" + buyStopCount.ToString() + ")\n", Color.DarkRed); isResetSL = true; }
                         if (isSL && buyStopCount == 1)
                         {
                             if (Math.Abs(buyStopPrice[0] - slPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Не соответствие цены ордера на стоп-лосс " + buyStopPrice[0].ToString() + "/" + slPrice.ToString() + "\n", Color.DarkRed); isResetSL = true; }
@@ -1628,7 +1628,7 @@ namespace MultiStrategy
                                 // Add-on j is volume × martin^(j+1), floored to a multiple of the
                                 // lot step. Example: lot step 0.1, volume 1, martin 1.5 makes the
                                 // second add-on 2.25, floored to 2.2.
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             // When the position reaches the cap no more add-ons are allowed; the
@@ -1815,7 +1815,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -1942,13 +1942,15 @@ namespace MultiStrategy
                     // every pass.
                     if (addBuyType[i] == "Averaging_Indicator" && addBuyCount[i] > 0)
                     {
-                        // A market strategy has no indicator entry price, so buy-side entry orders
-                        // are removed and the pair ends.
+                        // A market strategy has no indicator entry price, so the position's entry-side
+                        // orders are removed and the pair ends.
                         if (isMarketEntry)
                         {
                             Savelog("При входе по рыночному ордеру невозможно докупится по сигналу индикатора - выбирете другой тип докупки (Averaging_Indicator)\n", Color.DarkRed);
-                            if (buyLimitCount > 0) await CancellList(symbols[i], buyLimitID);
-                            if (buyStopCount > 0) await CancellList(symbols[i], buyStopID);
+                            if (Pos > 0 && buyLimitCount > 0) await CancellList(symbols[i], buyLimitID);
+                            if (Pos > 0 && buyStopCount > 0) await CancellList(symbols[i], buyStopID);
+                            if (Pos < 0 && sellLimitCount > 0) await CancellList(symbols[i], sellLimitID);
+                            if (Pos < 0 && sellStopCount > 0) await CancellList(symbols[i], sellStopID);
                             continue;
                         }
                         if (Pos > 0)
@@ -1973,7 +1975,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2081,7 +2083,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2185,7 +2187,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2271,7 +2273,7 @@ namespace MultiStrategy
 
                                 }
                             }
-                            if (restPrice != null) restPrice = restPrice.OrderByDescending(u => u).ToList();
+                            if (restPrice != null) restPrice.Sort();
                             if (restVolume != null) restVolume.Sort();
 
                             bool toSetOrders = false;
@@ -2317,7 +2319,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2403,7 +2405,7 @@ namespace MultiStrategy
 
                                 }
                             }
-                            if (restPrice != null) restPrice.Sort();
+                            if (restPrice != null) restPrice = restPrice.OrderByDescending(u => u).ToList();
                             if (restVolume != null) restVolume.Sort();
 
                             bool toSetOrders = false;
@@ -2444,13 +2446,15 @@ namespace MultiStrategy
                     if (addBuyType[i] == "IndicatorValue" && addBuyCount[i] > 0)
                     {
 
-                        // Stop entries are not combined with this mode; buy-side orders are
-                        // removed, and the pair goes on to the end of this branch.
+                        // Stop entries are not combined with this mode; the position's entry-side
+                        // orders are removed, and the pair goes on to the end of this branch.
                         if (isStopEntry)
                         {
                             Savelog("При входе по стоп-ордеру невозможно докупится по сигналу индикатора - выбирете другой тип докупки (IndicatorValue)\n", Color.DarkRed);
-                            if (buyLimitCount > 0) await CancellList(symbols[i], buyLimitID);
-                            if (buyStopCount > 0) await CancellList(symbols[i], buyStopID);
+                            if (Pos > 0 && buyLimitCount > 0) await CancellList(symbols[i], buyLimitID);
+                            if (Pos > 0 && buyStopCount > 0) await CancellList(symbols[i], buyStopID);
+                            if (Pos < 0 && sellLimitCount > 0) await CancellList(symbols[i], sellLimitID);
+                            if (Pos < 0 && sellStopCount > 0) await CancellList(symbols[i], sellStopID);
 
                         }
                         else
@@ -2526,7 +2530,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2577,7 +2581,7 @@ namespace MultiStrategy
                                     if (buyLimitCount == 0 && Math.Abs(openOrderPrice - LastBuyPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Нет ордеров на докупку (" + LastBuyPrice.ToString() + "/" + openOrderPrice.ToString() + ")\n", Color.DarkRed); toSetOrders = true; }
                                     // At most one add-on order may rest.
                                     if (buyLimitCount > 1 && toSetOrders == false) { Savelog("Слишком много ордеров на докупку (" + buyLimitCount.ToString() + "/" + 1.ToString() + ")\n", Color.DarkRed); toSetOrders = true; }
-                                    if (toSetOrders == false)
+                                    if (toSetOrders == false && buyLimitCount > 0)
                                     {
                                         // Only the first missing add-on volume is used; later
                                         // levels wait for later passes.
@@ -2624,7 +2628,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2709,9 +2713,9 @@ namespace MultiStrategy
                                     }
 
                                     bool toSetOrders = false;
-                                    if (sellLimitCount == 0) { Savelog("Нет ордеров на допродажу (" + numOrders.ToString() + ")\n", Color.DarkRed); toSetOrders = true; }
-                                    if (sellLimitCount != numOrders && toSetOrders == false) { Savelog("Не совпадает количество ордеров на допродажу (" + sellLimitCount.ToString() + "/" + numOrders.ToString() + ")\n", Color.DarkRed); toSetOrders = true; }
-                                    if (toSetOrders == false)
+                                    if (sellLimitCount == 0 && Math.Abs(openOrderPrice - LastSellPrice) >= Binance.price_precision[symbols[i]]) { Savelog("Нет ордеров на допродажу (" + LastSellPrice.ToString() + "/" + openOrderPrice.ToString() + ")\n", Color.DarkRed); toSetOrders = true; }
+                                    if (sellLimitCount > 1 && toSetOrders == false) { Savelog("Слишком много ордеров на допродажу (" + sellLimitCount.ToString() + "/" + 1.ToString() + ")\n", Color.DarkRed); toSetOrders = true; }
+                                    if (toSetOrders == false && sellLimitCount > 0)
                                     {
                                         for (int j = 0; j < 1; j++)
                                         {
@@ -2794,7 +2798,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2900,7 +2904,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]]);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)

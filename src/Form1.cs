@@ -229,8 +229,9 @@ namespace MultiStrategy
                         return;
                     }
                     // This rounds the volume down to a multiple of the exchange step. With a step
-                    // of 0.001 and a volume of 0.0257, Floor(25.7) is 25, which gives 0.025.
-                    double count = Binance.precision[symbolsX] * Math.Floor(volumeX / Binance.precision[symbolsX]);
+                    // of 0.001 and a volume of 0.0257, Floor(25.7) is 25, which gives 0.025. The
+                    // small addend and the final rounding keep a whole number of steps whole.
+                    double count = Math.Round(Binance.precision[symbolsX] * Math.Floor(volumeX / Binance.precision[symbolsX] + 1e-9), 10);
                     if (count != volumeX)
                     {
                         Savelog("Объем поправлен согласно требований бирж, установлен  " + count.ToString() + " (в настройках был " + volumeX.ToString() + ")\n", Color.DarkGreen);
@@ -260,7 +261,7 @@ namespace MultiStrategy
                     addBuyStep.Add(addBuyStepX);
                     addBuyMulti.Add(addBuyMultiX);
                     martin.Add(martinX);
-                    volume.Add(volumeX);
+                    volume.Add(count);
                     leverage.Add(leverageX);
                     // The trailing price starts at zero for each symbol on every start.
                     trailPrice.Add(0.0);

@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+
+namespace MultiStrategy.Tests
+{
+    /// <summary>Results that were wrong on ordinary input, each through the program's own code.</summary>
+    public class SlipTests
+    {
+        static Desk Open(double[] btc, long firstOrderId = 1)
+        {
+            var market = new Dictionary<string, double[]> { { "BTCUSDT", btc }, { "ETHUSDT", Desk.Flat(50, btc.Length) } };
+            var d = new Desk(market, btc.Length - 1, firstOrderId);
+            d.Form.Set("isDemo", false);
+            return d;
+        }
+
+        static void Send(System.Func<Task<string>> order)
+        {
+            Assert.NotEqual("", Task.Run(order).Result);
+        }
+
+        static string[] Book(Desk d, string symbol)
+        {
+            return d.Orders(symbol).Select(o => o.Side + " " + o.Type + " " + (o.Type == "LIMIT" ? o.Price : o.StopPrice) + " x " + o.Quantity).OrderBy(x => x).ToArray();
+        }
+
+        [Fact]
+        public void ShortWithOnlyATrailingStopGetsItsBuyStop()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                d.AddRow("BTCUSDT", "PriceChannel_Up", "17=3");
+                d.Start();
+                Assert.Equal(new[] { "BUY STOP_MARKET 103 x 1" }, Book(d, "BTCUSDT"));
+            }
+        }
+
+        [Fact]
+        public void StartKeepsTheStepRoundedVolume()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                d.AddRow("BTCUSDT", "PriceChannel_Up", "23=1.0005");
+                d.AddRow("ETHUSDT", "PriceChannel_Up", "23=0.043");
+                d.Start();
+                Assert.Equal(new[] { 1.0, 0.043 }, d.Form.Get<List<double>>("volume"));
+                Assert.Contains("установлен  1 (в настройках был 1.0005)", d.Log.Replace(',', '.'));
+                Assert.DoesNotContain("в настройках был 0.043", d.Log.Replace(',', '.'));
+            }
+        }
+
+        [Fact]
+        public void AWholeNumberOfStepsIsSentWhole()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                d.AddRow("BTCUSDT", "PriceChannel_Up");
+                d.Start();
+                Send(() => Binance.SendOrderLIMITFutures("ETHUSDT", "BUY", "LIMIT", 0.043, 49));
+                Assert.Equal(new[] { "BUY LIMIT 49 x 0.043" }, Book(d, "ETHUSDT"));
+            }
+        }
+
+        [Fact]
+        public void AnOrderIdBeyondIntIsReturned()
+        {
+            using (var d = Open(Desk.Flat(100, 30), 3000000000))
+            {
+                Assert.Equal("3000000000", Task.Run(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 99)).Result);
+                Assert.Equal("3000000001", Task.Run(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1)).Result);
+            }
+        }
+
+        [Fact]
+        public void SmaCrossExitChecksTheExitPeriod()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                d.AddRow("BTCUSDT", "PriceChannel_Up", "10=0", "11=SMA Cross", "12=4");
+                d.Start();
+                Assert.Contains("Период первой SMA должен быть больше нуля: 0", d.Log);
+            }
+        }
+
+        [Fact]
+        public void AStrayOrderCancelsOnlyItsOwnPairsOrders()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                d.AddRow("ETHUSDT", "PriceChannel_Up");
+                d.AddRow("BTCUSDT", "SMA Cross", "7=4");
+                d.Start();
+                Assert.Equal(2, d.Orders("ETHUSDT").Count);
+                Send(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 95));
+                d.Pass();
+                Assert.Empty(d.Orders("BTCUSDT"));
+                Assert.Equal(2, d.Orders("ETHUSDT").Count);
+            }
+        }
+
+        [Fact]
+        public void PyramidPairsEachLevelWithItsVolume()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
+                d.AddRow("BTCUSDT", "PriceChannel_Up", "18=Pyramiding", "19=3", "20=1", "21=2", "22=2");
+                d.Start();
+                Assert.Equal(new[] { "BUY STOP_MARKET 101 x 2", "BUY STOP_MARKET 103 x 4", "BUY STOP_MARKET 107 x 8" }, Book(d, "BTCUSDT"));
+            }
+        }
+
+        [Fact]
+        public void IndicatorValueOnAShortKeepsItsOneAddOn()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                d.AddRow("BTCUSDT", "PriceChannel_Down", "18=IndicatorValue", "19=2", "22=1");
+                d.Start();
+                var first = d.Orders("BTCUSDT");
+                Assert.Equal("SELL LIMIT 100.5 x 1", Book(d, "BTCUSDT").Single());
+                d.Pass();
+                Assert.Equal(first.Single().ID, d.Orders("BTCUSDT").Single().ID);
+            }
+        }
+
+        [Fact]
+        public void AddOnsThatCannotRunLeaveAShortsStopLossAndTakeProfit()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                d.AddRow("BTCUSDT", "SMA Cross", "7=4", "15=2", "16=5", "18=Averaging_Indicator", "19=1");
+                d.AddRow("ETHUSDT", "PriceChannel_Up", "15=2", "16=5", "18=IndicatorValue", "19=1");
+                d.Start();
+                Send(() => Binance.SendOrderMKTFutures("ETHUSDT", "SELL", 1));
+                d.Pass();
+                d.Pass();
+                Assert.Equal(new[] { "BUY LIMIT 95 x 1", "BUY STOP_MARKET 102 x 1" }, Book(d, "BTCUSDT"));
+                Assert.Equal(new[] { "BUY LIMIT 47.5 x 1", "BUY STOP_MARKET 51 x 1" }, Book(d, "ETHUSDT"));
+            }
+        }
+
+        [Fact]
+        public void OrdersListShowsTheStopPriceOfAStopMarket()
+        {
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                d.AddRow("BTCUSDT", "PriceChannel_Up");
+                d.Start();
+                d.Pass();
+                var items = d.Form.Get<ListBox>("listBox1").Items.Cast<string>().Select(x => x.Replace(',', '.')).ToList();
+                Assert.Contains("BTCUSDT - BUY STOP_MARKET по цене 100.5 объемом 1", items);
+            }
+        }
+    }
+}
