@@ -34,7 +34,7 @@ namespace MultiStrategy.Tests
             var symbols = new List<object>();
             foreach (var kv in closes)
             {
-                var lines = kv.Value.Select((c, i) => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{1},10", 1700000000000L + i * 60000L, c, c + 0.5, c - 0.5));
+                var lines = kv.Value.Select((c, i) => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{1},10", 1699999200000L + i * 60000L, c, c + 0.5, c - 0.5));
                 File.WriteAllLines(Path.Combine(dir, kv.Key + ".csv"), lines);
                 symbols.Add(new { Symbol = kv.Key, Base = kv.Key.Replace("USDT", ""), Quote = "USDT", StepSize = 0.001, MinQty = 0.001, TickSize = 0.01, MinNotional = 5, MultiplierUp = 1.1, MultiplierDown = 0.9 });
             }
