@@ -146,6 +146,7 @@ namespace BinanceStub
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 ctx.Response.StatusCode = status;
                 ctx.Response.ContentType = "application/json";
+                ctx.Response.KeepAlive = false;
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();

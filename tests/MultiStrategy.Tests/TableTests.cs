@@ -53,7 +53,6 @@ namespace MultiStrategy.Tests
         {
             using (var form = new Form1())
             {
-                form.Show();
                 var grid = form.Get<DataGridView>("dataGridView1");
                 grid.Rows.Add(Row);
                 var second = (string[])Row.Clone(); second[0] = "ETHUSDT";
