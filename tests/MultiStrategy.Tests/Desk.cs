@@ -123,6 +123,18 @@ namespace MultiStrategy.Tests
             return all.Where(o => o.Symbol == symbol).OrderBy(o => o.ID).ToList();
         }
 
+        /// <summary>The symbol's resting orders as "SIDE TYPE price x quantity", sorted.</summary>
+        public string[] Book(string symbol)
+        {
+            return Orders(symbol).Select(o => o.Side + " " + o.Type + " " + (o.Type == "LIMIT" ? o.Price : o.StopPrice) + " x " + o.Quantity).OrderBy(x => x).ToArray();
+        }
+
+        /// <summary>Sends an order through the program's client, as a position or a stray order of the test's own.</summary>
+        public static void Send(Func<System.Threading.Tasks.Task<string>> order)
+        {
+            Assert.NotEqual("", System.Threading.Tasks.Task.Run(order).Result);
+        }
+
         public double Position(string symbol)
         {
             return System.Threading.Tasks.Task.Run(() => Binance.GetOpenPosFutures()).Result.First(p => p.Symbol == symbol).Amount;

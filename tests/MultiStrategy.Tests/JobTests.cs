@@ -107,8 +107,8 @@ namespace MultiStrategy.Tests
                 d.Click("button4_Click", "успешно отменен");
                 FormHelper.WaitFor(() => d.Orders("BTCUSDT").Count + d.Orders("ETHUSDT").Count == 0);
 
-                Assert.NotEqual("", System.Threading.Tasks.Task.Run(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 0.5)).Result);
-                Assert.NotEqual("", System.Threading.Tasks.Task.Run(() => Binance.SendOrderMKTFutures("ETHUSDT", "SELL", 2)).Result);
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 0.5));
+                Desk.Send(() => Binance.SendOrderMKTFutures("ETHUSDT", "SELL", 2));
                 d.Click("button5_Click", "Закрываем все позиции");
                 FormHelper.WaitFor(() => d.Position("BTCUSDT") == 0 && d.Position("ETHUSDT") == 0);
             }

@@ -17,25 +17,15 @@ namespace MultiStrategy.Tests
             return d;
         }
 
-        static void Send(System.Func<Task<string>> order)
-        {
-            Assert.NotEqual("", Task.Run(order).Result);
-        }
-
-        static string[] Book(Desk d, string symbol)
-        {
-            return d.Orders(symbol).Select(o => o.Side + " " + o.Type + " " + (o.Type == "LIMIT" ? o.Price : o.StopPrice) + " x " + o.Quantity).OrderBy(x => x).ToArray();
-        }
-
         [Fact]
         public void ShortWithOnlyATrailingStopGetsItsBuyStop()
         {
             using (var d = Open(Desk.Flat(100, 30)))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "17=3");
                 d.Start();
-                Assert.Equal(new[] { "BUY STOP_MARKET 103 x 1" }, Book(d, "BTCUSDT"));
+                Assert.Equal(new[] { "BUY STOP_MARKET 103 x 1" }, d.Book("BTCUSDT"));
             }
         }
 
@@ -60,8 +50,8 @@ namespace MultiStrategy.Tests
             {
                 d.AddRow("BTCUSDT", "PriceChannel_Up");
                 d.Start();
-                Send(() => Binance.SendOrderLIMITFutures("ETHUSDT", "BUY", "LIMIT", 0.043, 49));
-                Assert.Equal(new[] { "BUY LIMIT 49 x 0.043" }, Book(d, "ETHUSDT"));
+                Desk.Send(() => Binance.SendOrderLIMITFutures("ETHUSDT", "BUY", "LIMIT", 0.043, 49));
+                Assert.Equal(new[] { "BUY LIMIT 49 x 0.043" }, d.Book("ETHUSDT"));
             }
         }
 
@@ -95,7 +85,7 @@ namespace MultiStrategy.Tests
                 d.AddRow("BTCUSDT", "SMA Cross", "7=4");
                 d.Start();
                 Assert.Equal(2, d.Orders("ETHUSDT").Count);
-                Send(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 95));
+                Desk.Send(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 95));
                 d.Pass();
                 Assert.Empty(d.Orders("BTCUSDT"));
                 Assert.Equal(2, d.Orders("ETHUSDT").Count);
@@ -107,10 +97,10 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Desk.Flat(100, 30)))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "18=Pyramiding", "19=3", "20=1", "21=2", "22=2");
                 d.Start();
-                Assert.Equal(new[] { "BUY STOP_MARKET 101 x 2", "BUY STOP_MARKET 103 x 4", "BUY STOP_MARKET 107 x 8" }, Book(d, "BTCUSDT"));
+                Assert.Equal(new[] { "BUY STOP_MARKET 101 x 2", "BUY STOP_MARKET 103 x 4", "BUY STOP_MARKET 107 x 8" }, d.Book("BTCUSDT"));
             }
         }
 
@@ -119,11 +109,11 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Desk.Flat(100, 30)))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
                 d.AddRow("BTCUSDT", "PriceChannel_Down", "18=IndicatorValue", "19=2", "22=1");
                 d.Start();
                 var first = d.Orders("BTCUSDT");
-                Assert.Equal("SELL LIMIT 100.5 x 1", Book(d, "BTCUSDT").Single());
+                Assert.Equal("SELL LIMIT 100.5 x 1", d.Book("BTCUSDT").Single());
                 d.Pass();
                 Assert.Equal(first.Single().ID, d.Orders("BTCUSDT").Single().ID);
             }
@@ -134,15 +124,15 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Desk.Flat(100, 30)))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
                 d.AddRow("BTCUSDT", "SMA Cross", "7=4", "15=2", "16=5", "18=Averaging_Indicator", "19=1");
                 d.AddRow("ETHUSDT", "PriceChannel_Up", "15=2", "16=5", "18=IndicatorValue", "19=1");
                 d.Start();
-                Send(() => Binance.SendOrderMKTFutures("ETHUSDT", "SELL", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("ETHUSDT", "SELL", 1));
                 d.Pass();
                 d.Pass();
-                Assert.Equal(new[] { "BUY LIMIT 95 x 1", "BUY STOP_MARKET 102 x 1" }, Book(d, "BTCUSDT"));
-                Assert.Equal(new[] { "BUY LIMIT 47.5 x 1", "BUY STOP_MARKET 51 x 1" }, Book(d, "ETHUSDT"));
+                Assert.Equal(new[] { "BUY LIMIT 95 x 1", "BUY STOP_MARKET 102 x 1" }, d.Book("BTCUSDT"));
+                Assert.Equal(new[] { "BUY LIMIT 47.5 x 1", "BUY STOP_MARKET 51 x 1" }, d.Book("ETHUSDT"));
             }
         }
 

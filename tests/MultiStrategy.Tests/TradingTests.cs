@@ -21,23 +21,6 @@ namespace MultiStrategy.Tests
             return d;
         }
 
-        static string Send(System.Func<Task<string>> order)
-        {
-            string id = Task.Run(order).Result;
-            Assert.NotEqual("", id);
-            return id;
-        }
-
-        static string Describe(Binance.OpenOrders o)
-        {
-            return o.Side + " " + o.Type + " " + (o.Type == "LIMIT" ? o.Price : o.StopPrice) + " x " + o.Quantity;
-        }
-
-        static string[] Book(Desk d, string symbol)
-        {
-            return d.Orders(symbol).Select(Describe).OrderBy(x => x).ToArray();
-        }
-
         [Fact]
         public void EntryKindsPlaceTheirOrders()
         {
@@ -46,8 +29,8 @@ namespace MultiStrategy.Tests
                 d.AddRow("BTCUSDT", "PriceChannel_Up");
                 d.AddRow("ETHUSDT", "PriceChannel_Down");
                 d.Start();
-                Assert.Equal(new[] { "BUY STOP_MARKET 100.5 x 1", "SELL STOP_MARKET 99.5 x 1" }, Book(d, "BTCUSDT"));
-                Assert.Equal(new[] { "BUY LIMIT 49.5 x 1", "SELL LIMIT 50.5 x 1" }, Book(d, "ETHUSDT"));
+                Assert.Equal(new[] { "BUY STOP_MARKET 100.5 x 1", "SELL STOP_MARKET 99.5 x 1" }, d.Book("BTCUSDT"));
+                Assert.Equal(new[] { "BUY LIMIT 49.5 x 1", "SELL LIMIT 50.5 x 1" }, d.Book("ETHUSDT"));
             }
             using (var d = Open(Market(99, 105, 105)))
             {
@@ -62,10 +45,10 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Market()))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "15=2", "16=5");
                 d.Start();
-                Assert.Equal(new[] { "SELL LIMIT 105 x 1", "SELL STOP_MARKET 98 x 1" }, Book(d, "BTCUSDT"));
+                Assert.Equal(new[] { "SELL LIMIT 105 x 1", "SELL STOP_MARKET 98 x 1" }, d.Book("BTCUSDT"));
             }
         }
 
@@ -74,10 +57,10 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Market()))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 0.4));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 0.4));
                 d.AddRow("BTCUSDT", "PriceChannel_Down");
                 d.Start();
-                Assert.Equal(new[] { "BUY LIMIT 99.5 x 0.6" }, Book(d, "BTCUSDT"));
+                Assert.Equal(new[] { "BUY LIMIT 99.5 x 0.6" }, d.Book("BTCUSDT"));
             }
         }
 
@@ -86,10 +69,10 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Market()))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "18=Averaging_Price", "19=2", "20=1", "21=2", "22=2");
                 d.Start();
-                Assert.Equal(new[] { "BUY LIMIT 97 x 4", "BUY LIMIT 99 x 2" }, Book(d, "BTCUSDT"));
+                Assert.Equal(new[] { "BUY LIMIT 97 x 4", "BUY LIMIT 99 x 2" }, d.Book("BTCUSDT"));
             }
         }
 
@@ -98,7 +81,7 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Market(101, 95, 95)))
             {
-                Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 1));
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "10=2", "11=SMA Cross", "12=4");
                 d.Start();
                 Assert.Equal(0, d.Position("BTCUSDT"));
@@ -110,8 +93,8 @@ namespace MultiStrategy.Tests
         {
             using (var d = Open(Market()))
             {
-                Send(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 95));
-                Send(() => Binance.SendOrderLIMITFutures("ETHUSDT", "BUY", "LIMIT", 1, 48));
+                Desk.Send(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 95));
+                Desk.Send(() => Binance.SendOrderLIMITFutures("ETHUSDT", "BUY", "LIMIT", 1, 48));
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "1=True");
                 d.Start();
                 Assert.Empty(d.Orders("BTCUSDT"));
