@@ -53,6 +53,8 @@ namespace MultiStrategy.Tests
             FormHelper.SetStatic(typeof(Binance), "ApiUrl", Stub.Url);
             FormHelper.SetStatic(typeof(Binance), "ApiUrlFut", Stub.Url);
             Form = new Form1();
+            // The shown program has its window; with one, the trading thread's log and lists go through Invoke as there.
+            Form.Handle.ToString();
             Form.Set("tablefile", Path.Combine(dir, "table.option"));
             Form.Call("Form1_Load", null, EventArgs.Empty);
             FormHelper.WaitFor(() => Log.Contains("Лицензия"));
