@@ -1700,7 +1700,7 @@ namespace MultiStrategy
                             {
                                 double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j+1));
 
-                                accVol -= buyMartinVol;
+                                accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                 if (accVol < 0)
                                 {
@@ -1869,7 +1869,7 @@ namespace MultiStrategy
                             {
                                 double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                accVol -= buyMartinVol;
+                                accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                 if (accVol < 0)
                                 {
@@ -1998,7 +1998,7 @@ namespace MultiStrategy
                             {
                                 double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                accVol -= buyMartinVol;
+                                accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                 if (accVol < 0)
                                 {
@@ -2105,7 +2105,7 @@ namespace MultiStrategy
                             {
                                 double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                accVol -= buyMartinVol;
+                                accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                 if (accVol < 0)
                                 {
@@ -2239,7 +2239,7 @@ namespace MultiStrategy
                             {
                                 double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                accVol -= buyMartinVol;
+                                accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                 if (accVol < 0)
                                 {
@@ -2371,7 +2371,7 @@ namespace MultiStrategy
                             {
                                 double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                accVol -= buyMartinVol;
+                                accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                 if (accVol < 0)
                                 {
@@ -2550,7 +2550,7 @@ namespace MultiStrategy
                                     {
                                         double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                        accVol -= buyMartinVol;
+                                        accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                         if (accVol < 0)
                                         {
@@ -2690,7 +2690,7 @@ namespace MultiStrategy
                                     {
                                         double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                        accVol -= buyMartinVol;
+                                        accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                         if (accVol < 0)
                                         {
@@ -2816,7 +2816,7 @@ namespace MultiStrategy
                                     {
                                         double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                        accVol -= buyMartinVol;
+                                        accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                         if (accVol < 0)
                                         {
@@ -2921,7 +2921,7 @@ namespace MultiStrategy
                                     {
                                         double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
 
-                                        accVol -= buyMartinVol;
+                                        accVol = Math.Round(accVol - buyMartinVol, 10);
 
                                         if (accVol < 0)
                                         {

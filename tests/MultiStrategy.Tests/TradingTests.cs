@@ -74,6 +74,14 @@ namespace MultiStrategy.Tests
                 d.Start();
                 Assert.Equal(new[] { "BUY LIMIT 97 x 4", "BUY LIMIT 99 x 2" }, d.Book("BTCUSDT"));
             }
+            // One add-on of a fractional ladder filled: only the two missing levels rest, no rounding remainder of the filled one.
+            using (var d = Open(Market()))
+            {
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "BUY", 0.25));
+                d.AddRow("BTCUSDT", "PriceChannel_Up", "18=Averaging_Price", "19=3", "20=0.3", "21=1", "22=1.5", "23=0.1");
+                d.Start();
+                Assert.Equal(new[] { "BUY LIMIT 99.1 x 0.337", "BUY LIMIT 99.4 x 0.225" }, d.Book("BTCUSDT"));
+            }
         }
 
         [Fact]
