@@ -78,7 +78,7 @@ namespace MultiStrategy
             {
                 return "";
             }
-            if (res.Substring(0, 5) == "ERROR")
+            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\""))
             {
                 return "";
             }
@@ -1327,7 +1327,7 @@ namespace MultiStrategy
             string res = await OpenCodeRequest(json, url);
             ErrorString = url + "\n" + res;
             if (res.Length < 5) { ErrorString = url + "\n" + res; return null; }
-            if (res.Substring(0, 5) == "ERROR") { ErrorString = url + "\n" + res; return null; }
+            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { ErrorString = url + "\n" + res; return null; }
             try
             {
                 var candles2 = JsonConvert.DeserializeObject<QuoteFutures>(res);
@@ -1377,7 +1377,7 @@ namespace MultiStrategy
             {
                 return -1;
             }
-            if (res.Substring(0, 5) == "ERROR")
+            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\""))
             {
                 return -1;
             }

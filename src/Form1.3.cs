@@ -100,9 +100,8 @@ namespace MultiStrategy
                     string way = await Binance.CancelOrderFutures(ordersX[i].Symbol, ordersX[i].ID);
                     Savelog("Ордер " + ordersX[i].ID + " успешно отменен (отмена ордеров)\n" + "Результат - "+ way + "\n", Color.Green);
                     // From the seventh cancel onward each request is followed by a half-second
-                    // pause to slow the request rate; Thread.Sleep blocks the UI thread for that
-                    // time.
-                    if (i > 5) Thread.Sleep(500);
+                    // pause to slow the request rate; the form stays responsive during it.
+                    if (i > 5) await Task.Delay(500);
                 }
             }
             return true;
@@ -174,17 +173,16 @@ namespace MultiStrategy
             {
                 DataGridViewComboBoxColumn cbx = dataGridView1.Columns[0] as DataGridViewComboBoxColumn;
                 int pp = 0;
-                // Pairs are appended to the combo column on every load, so the list grows with
-                // duplicates each time this runs.
+                // Pairs missing from the combo column are added; those already there are kept once.
                 foreach (string s in symbolsAll)
                 {
-                    cbx.Items.Add(s);
+                    if (!cbx.Items.Contains(s)) cbx.Items.Add(s);
                     pp++;
                 }
                 // Existing rows are cleared before loading, so the file fully replaces the
                 // current table instead of merging with it.
                 if (dataGridView1.Rows.Count > 0) dataGridView1.Rows.Clear();
-                string[] strs = File.ReadAllLines(fname, Encoding.UTF8);
+                string[] strs = File.ReadAllLines(fname, Encoding.UTF8).Where(l => l != "").ToArray();
                 if (strs.Length != 0)
                 {
                     for (int i = 0; i < strs.Length; i++)
@@ -204,9 +202,7 @@ namespace MultiStrategy
                                 str[0] = "";
                             }
                             dataGridView1.Rows.Add();
-                            // Row i matches line i only while no earlier line was skipped;
-                            // after an empty line, the index points past the rows actually
-                            // added and the write throws.
+                            // Empty lines were dropped on reading, so row i matches line i.
                             dataGridView1[0, i].Value = str[0];
                             dataGridView1[1, i].Value = str[1];
                             dataGridView1[2, i].Value = str[2];
@@ -261,8 +257,7 @@ namespace MultiStrategy
             string str = "";
             try
             {
-                // A cell in columns 1 to 24 that is null makes ToString throw, and the catch
-                // then abandons the whole save with nothing written.
+                // A cell in columns 1 to 24 that is null is saved as an empty field.
                 for (int i = 0; i < dataGridView1.RowCount; i++)
                     if (dataGridView1[0, i].Value != null)
                     {
@@ -275,18 +270,18 @@ namespace MultiStrategy
                             // so a saved line yields 26 parts, of which the first 25 are read
                             // back.
                             str = str + dataGridView1[0, i].Value.ToString() + "#" +
-                            dataGridView1[1, i].Value.ToString() + "#" + dataGridView1[2, i].Value.ToString() + "#" +
-                            dataGridView1[3, i].Value.ToString() + "#" + dataGridView1[4, i].Value.ToString() + "#" +
-                            dataGridView1[5, i].Value.ToString() + "#" + dataGridView1[6, i].Value.ToString() + "#" +
-                            dataGridView1[7, i].Value.ToString() + "#" + dataGridView1[8, i].Value.ToString() + "#" +
-                            dataGridView1[9, i].Value.ToString() + "#" + dataGridView1[10, i].Value.ToString() + "#" +
-                            dataGridView1[11, i].Value.ToString() + "#" + dataGridView1[12, i].Value.ToString() + "#" +
-                            dataGridView1[13, i].Value.ToString() + "#" + dataGridView1[14, i].Value.ToString() + "#" +
-                            dataGridView1[15, i].Value.ToString() + "#" + dataGridView1[16, i].Value.ToString() + "#" +
-                            dataGridView1[17, i].Value.ToString() + "#" + dataGridView1[18, i].Value.ToString() + "#" +
-                            dataGridView1[19, i].Value.ToString() + "#" + dataGridView1[20, i].Value.ToString() + "#" +
-                            dataGridView1[21, i].Value.ToString() + "#" + dataGridView1[22, i].Value.ToString() + "#" +
-                            dataGridView1[23, i].Value.ToString() + "#" + dataGridView1[24, i].Value.ToString() +
+                            dataGridView1[1, i].Value?.ToString() + "#" + dataGridView1[2, i].Value?.ToString() + "#" +
+                            dataGridView1[3, i].Value?.ToString() + "#" + dataGridView1[4, i].Value?.ToString() + "#" +
+                            dataGridView1[5, i].Value?.ToString() + "#" + dataGridView1[6, i].Value?.ToString() + "#" +
+                            dataGridView1[7, i].Value?.ToString() + "#" + dataGridView1[8, i].Value?.ToString() + "#" +
+                            dataGridView1[9, i].Value?.ToString() + "#" + dataGridView1[10, i].Value?.ToString() + "#" +
+                            dataGridView1[11, i].Value?.ToString() + "#" + dataGridView1[12, i].Value?.ToString() + "#" +
+                            dataGridView1[13, i].Value?.ToString() + "#" + dataGridView1[14, i].Value?.ToString() + "#" +
+                            dataGridView1[15, i].Value?.ToString() + "#" + dataGridView1[16, i].Value?.ToString() + "#" +
+                            dataGridView1[17, i].Value?.ToString() + "#" + dataGridView1[18, i].Value?.ToString() + "#" +
+                            dataGridView1[19, i].Value?.ToString() + "#" + dataGridView1[20, i].Value?.ToString() + "#" +
+                            dataGridView1[21, i].Value?.ToString() + "#" + dataGridView1[22, i].Value?.ToString() + "#" +
+                            dataGridView1[23, i].Value?.ToString() + "#" + dataGridView1[24, i].Value?.ToString() +
                             "#\n";
                         }
                     }
@@ -354,7 +349,7 @@ namespace MultiStrategy
                             Savelog("Позиция успешно закрыта "+ord+ "\n", Color.Blue);
                         }
                     }
-                    else if (i > 3) Thread.Sleep(500);
+                    if (i > 3 && pos[i].Amount != 0) await Task.Delay(500);
                 }
             }
 

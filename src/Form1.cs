@@ -61,19 +61,19 @@ namespace MultiStrategy
                     bool isExitOnlyX = false;
                     // Any cell that fails to parse logs its own message and skips only this row.
                     // The remaining rows are still processed.
-                    if (!bool.TryParse(dataGridView1[1, i].Value.ToString(), out isExitOnlyX))
+                    if (!bool.TryParse(dataGridView1[1, i].Value?.ToString(), out isExitOnlyX))
                     {
                         Savelog("Ошибка в получении данных по разрешению на вход в сделку\n", Color.Red);
                         continue;
                     }
                     bool isBuyX = false;
-                    if (!bool.TryParse(dataGridView1[2, i].Value.ToString(), out isBuyX))
+                    if (!bool.TryParse(dataGridView1[2, i].Value?.ToString(), out isBuyX))
                     {
                         Savelog("Ошибка в получении данных по разрешению на покупку\n", Color.Red);
                         continue;
                     }
                     bool isSellX = false;
-                    if (!bool.TryParse(dataGridView1[3, i].Value.ToString(), out isSellX))
+                    if (!bool.TryParse(dataGridView1[3, i].Value?.ToString(), out isSellX))
                     {
                         Savelog("Ошибка в получении данных по разрешению на продажу\n", Color.Red);
                         continue;
@@ -85,7 +85,7 @@ namespace MultiStrategy
                     }
                     string tfX = dataGridView1[4, i].Value.ToString();
                     int periodX = 0;
-                    if (!int.TryParse(dataGridView1[5, i].Value.ToString(), out periodX))
+                    if (!int.TryParse(dataGridView1[5, i].Value?.ToString(), out periodX))
                     {
                         Savelog("Ошибка в получении данных по периоду\n", Color.Red);
                         continue;
@@ -100,25 +100,25 @@ namespace MultiStrategy
                     // The value is normalized to the current decimal separator, so both "0.5" and
                     // "0,5" are accepted. With separator '.', "0,5" becomes "0,5" after the first
                     // replace and "0.5" after the second.
-                    if (!double.TryParse(dataGridView1[7, i].Value.ToString().Replace('.', ',').Replace(',', separator), out param1EntryX))
+                    if (!double.TryParse(dataGridView1[7, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out param1EntryX))
                     {
                         Savelog("Ошибка в получении данных по первому параметру входа\n", Color.Red);
                         continue;
                     }
                     double param2EntryX = 0.0;
-                    if (!double.TryParse(dataGridView1[8, i].Value.ToString().Replace('.', ',').Replace(',', separator), out param2EntryX))
+                    if (!double.TryParse(dataGridView1[8, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out param2EntryX))
                     {
                         Savelog("Ошибка в получении данных по второму параметру входа\n", Color.Red);
                         continue;
                     }
                     double param3EntryX = 0.0;
-                    if (!double.TryParse(dataGridView1[9, i].Value.ToString().Replace('.', ',').Replace(',', separator), out param3EntryX))
+                    if (!double.TryParse(dataGridView1[9, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out param3EntryX))
                     {
                         Savelog("Ошибка в получении данных по третьему параметру входа\n", Color.Red);
                         continue;
                     }
                     int periodX2 = 0;
-                    if (!int.TryParse(dataGridView1[10, i].Value.ToString(), out periodX2))
+                    if (!int.TryParse(dataGridView1[10, i].Value?.ToString(), out periodX2))
                     {
                         Savelog("Ошибка в получении данных по периоду для выхода\n", Color.Red);
                         continue;
@@ -130,37 +130,37 @@ namespace MultiStrategy
                     }
                     string typeExitX = dataGridView1[11, i].Value.ToString();
                     double param1ExitX = 0.0;
-                    if (!double.TryParse(dataGridView1[12, i].Value.ToString().Replace('.', ',').Replace(',', separator), out param1ExitX))
+                    if (!double.TryParse(dataGridView1[12, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out param1ExitX))
                     {
                         Savelog("Ошибка в получении данных по первому параметру выхода\n", Color.Red);
                         continue;
                     }
                     double param2ExitX = 0.0;
-                    if (!double.TryParse(dataGridView1[13, i].Value.ToString().Replace('.', ',').Replace(',', separator), out param2ExitX))
+                    if (!double.TryParse(dataGridView1[13, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out param2ExitX))
                     {
                         Savelog("Ошибка в получении данных по второму параметру выхода\n", Color.Red);
                         continue;
                     }
                     double param3ExitX = 0.0;
-                    if (!double.TryParse(dataGridView1[14, i].Value.ToString().Replace('.', ',').Replace(',', separator), out param3ExitX))
+                    if (!double.TryParse(dataGridView1[14, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out param3ExitX))
                     {
                         Savelog("Ошибка в получении данных по третьему параметру выхода\n", Color.Red);
                         continue;
                     }
                     double slX = 0.0;
-                    if (!double.TryParse(dataGridView1[15, i].Value.ToString().Replace('.', ',').Replace(',', separator), out slX))
+                    if (!double.TryParse(dataGridView1[15, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out slX))
                     {
                         Savelog("Ошибка в получении данных по стоп-лоссу\n", Color.Red);
                         continue;
                     }
                     double tpX = 0.0;
-                    if (!double.TryParse(dataGridView1[16, i].Value.ToString().Replace('.', ',').Replace(',', separator), out tpX))
+                    if (!double.TryParse(dataGridView1[16, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out tpX))
                     {
                         Savelog("Ошибка в получении данных по тейк-профиту\n", Color.Red);
                         continue;
                     }
                     double trailX = 0.0;
-                    if (!double.TryParse(dataGridView1[17, i].Value.ToString().Replace('.', ',').Replace(',', separator), out trailX))
+                    if (!double.TryParse(dataGridView1[17, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out trailX))
                     {
                         Savelog("Ошибка в получении данных по трейлинг-стопу\n", Color.Red);
                         continue;
@@ -172,25 +172,25 @@ namespace MultiStrategy
                     }
                     string addBuyTypeX = dataGridView1[18, i].Value.ToString();
                     int addBuyCountX = 0;
-                    if (!int.TryParse(dataGridView1[19, i].Value.ToString(), out addBuyCountX))
+                    if (!int.TryParse(dataGridView1[19, i].Value?.ToString(), out addBuyCountX))
                     {
                         Savelog("Ошибка в получении данных по количеству докупок\n", Color.Red);
                         continue;
                     }
                     double addBuyStepX = 0.0;
-                    if (!double.TryParse(dataGridView1[20, i].Value.ToString().Replace('.', ',').Replace(',', separator), out addBuyStepX))
+                    if (!double.TryParse(dataGridView1[20, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out addBuyStepX))
                     {
                         Savelog("Ошибка в получении данных по шагу докупок\n", Color.Red);
                         continue;
                     }
                     double addBuyMultiX = 0.0;
-                    if (!double.TryParse(dataGridView1[21, i].Value.ToString().Replace('.', ',').Replace(',', separator), out addBuyMultiX))
+                    if (!double.TryParse(dataGridView1[21, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out addBuyMultiX))
                     {
                         Savelog("Ошибка в получении данных по множителю\n", Color.Red);
                         continue;
                     }
                     double martinX = 0.0;
-                    if (!double.TryParse(dataGridView1[22, i].Value.ToString().Replace('.', ',').Replace(',', separator), out martinX))
+                    if (!double.TryParse(dataGridView1[22, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out martinX))
                     {
                         Savelog("Ошибка в получении данных по коэф. мартингейла\n", Color.Red);
                         continue;
@@ -203,13 +203,13 @@ namespace MultiStrategy
                         continue;
                     }
                     double volumeX = 0.0;
-                    if (!double.TryParse(dataGridView1[23, i].Value.ToString().Replace('.', ',').Replace(',', separator), out volumeX))
+                    if (!double.TryParse(dataGridView1[23, i].Value?.ToString().Replace('.', ',').Replace(',', separator), out volumeX))
                     {
                         Savelog("Ошибка в получении данных по объему\n", Color.Red);
                         continue;
                     }
                     int leverageX = 0;
-                    if (!int.TryParse(dataGridView1[24, i].Value.ToString(), out leverageX))
+                    if (!int.TryParse(dataGridView1[24, i].Value?.ToString(), out leverageX))
                     {
                         Savelog("Ошибка в получении данных по плечу\n", Color.Red);
                         continue;
@@ -282,10 +282,8 @@ namespace MultiStrategy
                 }
             }
             // This is reached only if the loop finishes without an early return. It overwrites the
-            // file with the accepted rows only.
-            File.WriteAllText(tablefile, allTable, Encoding.UTF8);
-            // The check comes after the save, so an empty table is still written to the file
-            // before the start is refused.
+            // file with the accepted rows only, and keeps the file when no row was accepted.
+            if (symbols.Count > 0) File.WriteAllText(tablefile, allTable, Encoding.UTF8);
             if (symbols == null || symbols.Count <= 0)
             {
                 Savelog(" Не выбран ни один контракт для торговли, пожалуйста выбирете контракт для торговли... \n", Color.Red);

@@ -311,7 +311,7 @@ namespace MultiStrategy
                 return false;
             }
 
-            int length = 10;
+            int length = Math.Min(10, candles.Count - period + 1);
             for (int i = 0; i < length; i++)
             {
                 for (int j = i; j < i + period; j++)

@@ -59,6 +59,18 @@ namespace MultiStrategy.Tests
         }
 
         [Fact]
+        public void AnErrorReplyIsNoQuoteAndNoServerTime()
+        {
+            using (var d = Open())
+            {
+                Assert.Equal(100, Run(() => Binance.GetQuotesFutures("BTCUSDT")).Bid);
+                Assert.Null(Run(() => Binance.GetQuotesFutures("XXXUSDT")));
+                FormHelper.SetStatic(typeof(Binance), "ApiUrl", d.Stub.Url + "/down");
+                Assert.Equal("", Run(() => Binance.TestConnection()));
+            }
+        }
+
+        [Fact]
         public void SpotAccountAndOrders()
         {
             using (var d = Open())

@@ -35,8 +35,11 @@ namespace MultiStrategy.Tests
                 d.AddRow("ETHUSDT", "PriceChannel_Up", "5=x");
                 d.AddRow("BTCUSDT", "PriceChannel_Up");
                 d.AddRow("BNBUSDT", "PriceChannel_Up", "22=0.5");
+                d.AddRow("ETHUSDT", "PriceChannel_Up");
+                d.Grid[23, 4].Value = null;
                 d.Start();
                 Assert.Contains("Ошибка в получении данных по периоду", d.Log);
+                Assert.Contains("Ошибка в получении данных по объему", d.Log);
                 Assert.Contains("Символ BTCUSDT уже есть в списке", d.Log);
                 Assert.Contains("Коэф. мартингейла не может быть меньше 1", d.Log);
                 Assert.Equal(7, d.Stub.Leverage("BTCUSDT"));
@@ -55,10 +58,11 @@ namespace MultiStrategy.Tests
             using (var d = new Desk(Market(), 39))
             {
                 d.AddRow("BTCUSDT", "PriceChannel_Up", "22=0");
+                File.WriteAllText(d.Form.Get<string>("tablefile"), "BTCUSDT#");
                 d.Form.Call("button2_Click", null, System.EventArgs.Empty);
                 FormHelper.WaitFor(() => d.Log.Contains("Не выбран ни один контракт"));
                 Assert.True(d.Form.Get<Button>("button2").Enabled);
-                Assert.Equal("", File.ReadAllText(d.Form.Get<string>("tablefile")));
+                Assert.Equal("BTCUSDT#", File.ReadAllText(d.Form.Get<string>("tablefile")));
             }
         }
 

@@ -102,6 +102,13 @@ namespace MultiStrategy.Tests
                 d.Start();
                 Assert.Equal(new[] { "BUY STOP_MARKET 101 x 2", "BUY STOP_MARKET 103 x 4", "BUY STOP_MARKET 107 x 8" }, d.Book("BTCUSDT"));
             }
+            using (var d = Open(Desk.Flat(100, 30)))
+            {
+                Desk.Send(() => Binance.SendOrderMKTFutures("BTCUSDT", "SELL", 1));
+                d.AddRow("BTCUSDT", "PriceChannel_Down", "18=Pyramiding", "19=3", "20=1", "21=2", "22=2");
+                d.Start();
+                Assert.Equal(new[] { "SELL STOP_MARKET 93 x 8", "SELL STOP_MARKET 97 x 4", "SELL STOP_MARKET 99 x 2" }, d.Book("BTCUSDT"));
+            }
         }
 
         [Fact]
@@ -116,6 +123,21 @@ namespace MultiStrategy.Tests
                 Assert.Equal("SELL LIMIT 100.5 x 1", d.Book("BTCUSDT").Single());
                 d.Pass();
                 Assert.Equal(first.Single().ID, d.Orders("BTCUSDT").Single().ID);
+            }
+        }
+
+        [Fact]
+        public void IndicatorValueOnALongFilledAtTheIndicatorPriceWaits()
+        {
+            using (var d = new Desk(new Dictionary<string, double[]> { { "BTCUSDT", Desk.Flat(100, 31) } }, 29))
+            {
+                d.Form.Set("isDemo", false);
+                Desk.Send(() => Binance.SendOrderLIMITFutures("BTCUSDT", "BUY", "LIMIT", 1, 99.5));
+                d.Stub.Step();
+                d.AddRow("BTCUSDT", "PriceChannel_Down", "18=IndicatorValue", "19=2", "22=1");
+                d.Start();
+                Assert.Equal(1, d.Position("BTCUSDT"));
+                Assert.Empty(d.Book("BTCUSDT"));
             }
         }
 

@@ -32,6 +32,9 @@ namespace MultiStrategy.Tests
             Assert.Equal(1.5, m[0], 9);
             Assert.Equal(4.5, m[3], 9);
             Assert.False(TA.SMA(c, 5, out m));
+            Assert.True(TA.SMAFull(Candles(1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11), 5, out m));
+            Assert.Equal(3, m[0], 9);
+            Assert.Equal(9, m[6], 9);
         }
 
         [Fact]
