@@ -281,14 +281,14 @@ namespace MultiStrategy
                     allTable = allTable + dataGridView1[0, i].Value.ToString() + "#" + dataGridView1[1, i].Value.ToString() + "#" + dataGridView1[2, i].Value.ToString() + "#" + dataGridView1[3, i].Value.ToString() + "#" + dataGridView1[4, i].Value.ToString() + "#" + dataGridView1[5, i].Value.ToString() + "#" + dataGridView1[6, i].Value.ToString() + "#" + dataGridView1[7, i].Value.ToString() + "#" + dataGridView1[8, i].Value.ToString() + "#" + dataGridView1[9, i].Value.ToString() + "#" + dataGridView1[10, i].Value.ToString() + "#" + dataGridView1[11, i].Value.ToString() + "#" + dataGridView1[12, i].Value.ToString() + "#" + dataGridView1[13, i].Value.ToString() + "#" + dataGridView1[14, i].Value.ToString() + "#" + dataGridView1[15, i].Value.ToString() + "#" + dataGridView1[16, i].Value.ToString() + "#" + dataGridView1[17, i].Value.ToString() + "#" + dataGridView1[18, i].Value.ToString() + "#" + dataGridView1[19, i].Value.ToString() + "#" + dataGridView1[20, i].Value.ToString() + "#" + dataGridView1[21, i].Value.ToString() + "#" + dataGridView1[22, i].Value.ToString() + "#" + dataGridView1[23, i].Value.ToString() + "#" + dataGridView1[24, i].Value.ToString() + "#\n";
                 }
             }
-            // This is reached only if the loop finishes without an early return. It overwrites the
-            // file with the accepted rows only, and keeps the file when no row was accepted.
-            if (symbols.Count > 0) File.WriteAllText(tablefile, allTable, Encoding.UTF8);
             if (symbols == null || symbols.Count <= 0)
             {
                 Savelog(" Не выбран ни один контракт для торговли, пожалуйста выбирете контракт для торговли... \n", Color.Red);
                 return;
             }
+            // This is reached only if the loop finishes without an early return and a row was
+            // accepted. It overwrites the file with the accepted rows only.
+            File.WriteAllText(tablefile, allTable, Encoding.UTF8);
             Savelog(" Робот запущен \n", Color.White);
             // The start button and the settings controls are locked while the robot runs, so the
             // lists cannot be rebuilt under the trading thread.
