@@ -34,18 +34,18 @@ namespace MultiStrategy
             set { Secret_ = value; }
         }
         /// <summary>
-        /// The secret is the HMAC key and the message is the hashed data, whatever the local names
-        /// say. The result is lowercase hex with no dashes, always 64 characters for SHA-256. The
-        /// exchange checks this against the exact query text, so sign the string exactly as it is
-        /// sent.
+        /// The secret is the HMAC key and the message is the hashed data. The result is lowercase
+        /// hex with no dashes, always 64 characters for SHA-256. The exchange checks this against
+        /// the exact query text, so sign the string exactly as it is sent.
         /// </summary>
         public static string GenerateSignature(string apiSecret, string message)
         {
-            byte[] keyByte = Encoding.UTF8.GetBytes(message);
-            byte[] hashmessage = Encoding.UTF8.GetBytes(apiSecret);
-            using (var hmacsha256 = new HMACSHA256(hashmessage))
+            byte[] messageBytes = Encoding.UTF8.GetBytes(message);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(apiSecret);
+            using (var hmacsha256 = new HMACSHA256(keyBytes))
             {
-                byte[] hashValue = hmacsha256.ComputeHash(keyByte);
+                byte[] hashValue = hmacsha256.ComputeHash(messageBytes);
+
                 return BitConverter.ToString(hashValue).Replace("-", "").ToLower();
             }
         }
