@@ -45,7 +45,6 @@ namespace MultiStrategy
             using (var hmacsha256 = new HMACSHA256(keyBytes))
             {
                 byte[] hashValue = hmacsha256.ComputeHash(messageBytes);
-
                 return BitConverter.ToString(hashValue).Replace("-", "").ToLower();
             }
         }

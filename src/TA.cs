@@ -57,8 +57,8 @@ namespace MultiStrategy
             }
 
 
-            double[] _posUipisovider;
-            double[] _negUipisovider;
+            double[] _averageGain;
+            double[] _averageLoss;
 
             if (candles.Count <= period)
             {
@@ -68,49 +68,48 @@ namespace MultiStrategy
 
 
             
-            _posUipisovider = new double[Last.Length];
-            _negUipisovider = new double[Last.Length];
+            _averageGain = new double[Last.Length];
+            _averageLoss = new double[Last.Length];
 
             RSI[0] = 0;
-            _posUipisovider[0] = 0;
-            _negUipisovider[0] = 0;
+            _averageGain[0] = 0;
+            _averageLoss[0] = 0;
 
             double posSumm = 0;        // Сумма приростов за период
             double negSumm = 0;        // Сумма падений за период
-            int _period = period;   // Параметр, определяющий период RSI
             double difference = 0;     // Разность цен и переменная для хранения разницы цен
 
            
 
-            for (int i = 1; i <= _period; ++i)
+            for (int i = 1; i <= period; ++i)
             {
                 RSI[i] = 0;
-                _posUipisovider[i] = 0;
-                _negUipisovider[i] = 0;
+                _averageGain[i] = 0;
+                _averageLoss[i] = 0;
                 difference = Last[i] - Last[i - 1];        // Разность текущей цены и цены, которая была до нее
                 posSumm += (difference > 0 ? difference : 0);  // Определяем положительную часть
                 negSumm += (difference < 0 ? -difference : 0);  // Определяем отрицательную часть
             }
 
-            _posUipisovider[_period] = posSumm / _period;
-            _negUipisovider[_period] = negSumm / _period;
+            _averageGain[period] = posSumm / period;
+            _averageLoss[period] = negSumm / period;
 
-            if (_negUipisovider[_period] != 0) RSI[_period] = 100 - (100.0 / (1 + _posUipisovider[_period] / _negUipisovider[_period]));
+            if (_averageLoss[period] != 0) RSI[period] = 100 - (100.0 / (1 + _averageGain[period] / _averageLoss[period]));
             else {
-                if (_posUipisovider[_period] != 0) RSI[_period] = 100.0;
-                else RSI[_period] = 50;
+                if (_averageGain[period] != 0) RSI[period] = 100.0;
+                else RSI[period] = 50;
             }
 
 
-            for (int i = _period + 1; i < Last.Length; ++i)
+            for (int i = period + 1; i < Last.Length; ++i)
             {
                 difference = Last[i] - Last[i - 1];
-                _posUipisovider[i] = (_posUipisovider[i - 1] * (_period - 1) + (difference > 0 ? difference : 0)) / _period;
-                _negUipisovider[i] = (_negUipisovider[i - 1] * (_period - 1) + (difference < 0 ? -difference : 0)) / _period;
+                _averageGain[i] = (_averageGain[i - 1] * (period - 1) + (difference > 0 ? difference : 0)) / period;
+                _averageLoss[i] = (_averageLoss[i - 1] * (period - 1) + (difference < 0 ? -difference : 0)) / period;
 
-                if (_negUipisovider[i] != 0) RSI[i] = 100 - (100.0 / (1 + _posUipisovider[i] / _negUipisovider[i]));
+                if (_averageLoss[i] != 0) RSI[i] = 100 - (100.0 / (1 + _averageGain[i] / _averageLoss[i]));
                 else {
-                    if (_posUipisovider[i] != 0) RSI[i] = 100.0;
+                    if (_averageGain[i] != 0) RSI[i] = 100.0;
                     else RSI[i] = 50;
                 }
 
