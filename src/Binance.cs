@@ -549,16 +549,16 @@ namespace MultiStrategy
                 return null;
             }
         }
-        public static int histBuyCount = 0;
-        public static int buyCount = 0;
+        public static int historyCount = 0;
+        public static int ordersCount = 0;
         /// <summary>
-        /// buyCount is -1 while the call runs and after any failure, 0 for an empty list, and the
-        /// order count otherwise. An empty list returns null, so use buyCount to tell "no orders"
-        /// from "error".
+        /// ordersCount is -1 while the call runs and after any failure, 0 for an empty list, and
+        /// the order count otherwise. An empty list returns null, so use ordersCount to tell "no
+        /// orders" from "error".
         /// </summary>
         public static async Task<List<OpenOrders>> GetOpenOrders()
         {
-            buyCount = -1;
+            ordersCount = -1;
             string ts = await GenerateTimeStamp();
             string json = "recvWindow=60000&timestamp=" + ts;
             json += "&signature=" + GenerateSignature(Secret, json);
@@ -567,14 +567,14 @@ namespace MultiStrategy
             ErrorString = url + "\n" + res;
             // "[]" is checked before the length guard because its length of 2 would otherwise be
             // treated as a failure.
-            if (res == "[]") { buyCount = 0; return null; }
+            if (res == "[]") { ordersCount = 0; return null; }
             if (res.Length < 5) return null;
             if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) return null;
             try
             {
                 var result = JsonConvert.DeserializeObject<List<OpenOrders>>(res);
                 if (result == null) return null;
-                buyCount = result.Count;
+                ordersCount = result.Count;
                 return result;
             }
             catch
@@ -694,30 +694,30 @@ namespace MultiStrategy
             return candles;
         }
         /// <summary>
-        /// histBuyCount follows the same rule as buyCount: -1 unknown or failed, 0 for "[]", and
+        /// historyCount follows the same rule as ordersCount: -1 unknown or failed, 0 for "[]", and
         /// otherwise the trade count. A list that deserializes empty is still counted as -1.
         /// </summary>
         public static async Task<List<HistOrders>> GetHistory(string symbol)
         {
-            histBuyCount = -1;
+            historyCount = -1;
             string ts = await GenerateTimeStamp();
             string json = "symbol=" + symbol + "&timestamp=" + ts;
             json += "&signature=" + GenerateSignature(Secret, json);
             string url = ApiUrl + "/api/v3/myTrades?" + json;
             string res = await SecretCodeRequest("", url, "GET");
-            if (res == "[]") { histBuyCount = 0; return null; }
-            if (res.Length < 5) { histBuyCount = -1; return null; }
-            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { histBuyCount = -1; return null; }
+            if (res == "[]") { historyCount = 0; return null; }
+            if (res.Length < 5) { historyCount = -1; return null; }
+            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { historyCount = -1; return null; }
             try
             {
                 var result = JsonConvert.DeserializeObject<List<HistOrders>>(res);
-                if (result.Count <= 0) { histBuyCount = -1; return null; }
-                histBuyCount = result.Count;
+                if (result.Count <= 0) { historyCount = -1; return null; }
+                historyCount = result.Count;
                 return result;
             }
             catch
             {
-                histBuyCount = -1;
+                historyCount = -1;
                 return null;
             }
         }
@@ -791,21 +791,21 @@ namespace MultiStrategy
         }
         public static async Task<List<OpenOrders>> GetOpenOrdersMargin()
         {
-            buyCount = -1;
+            ordersCount = -1;
             string ts = await GenerateTimeStamp();
             string json = "recvWindow=60000&timestamp=" + ts;
             json += "&signature=" + GenerateSignature(Secret, json);
             string url = ApiUrl + "/sapi/v1/margin/openOrders?" + json;
             string res = await SecretCodeRequest("", url, "GET");
             ErrorString = url + "\n" + res;
-            if (res == "[]") { buyCount = 0; return null; }
+            if (res == "[]") { ordersCount = 0; return null; }
             if (res.Length < 5) return null;
             if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) return null;
             try
             {
                 var result = JsonConvert.DeserializeObject<List<OpenOrders>>(res);
                 if (result == null) return null;
-                buyCount = result.Count;
+                ordersCount = result.Count;
                 return result;
             }
             catch
@@ -951,25 +951,25 @@ namespace MultiStrategy
 
         public static async Task<List<HistOrders>> GetHistoryMargin(string symbol)
         {
-            histBuyCount = -1;
+            historyCount = -1;
             string ts = await GenerateTimeStamp();
             string json = "symbol=" + symbol + "&timestamp=" + ts;
             json += "&signature=" + GenerateSignature(Secret, json);
             string url = ApiUrl + "/sapi/v1/margin/myTrades?" + json;
             string res = await SecretCodeRequest("", url, "GET");
-            if (res == "[]") { histBuyCount = 0; return null; }
-            if (res.Length < 5) { histBuyCount = -1; return null; }
-            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { histBuyCount = -1; return null; }
+            if (res == "[]") { historyCount = 0; return null; }
+            if (res.Length < 5) { historyCount = -1; return null; }
+            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { historyCount = -1; return null; }
             try
             {
                 var result = JsonConvert.DeserializeObject<List<HistOrders>>(res);
-                if (result.Count <= 0) { histBuyCount = -1; return null; }
-                histBuyCount = result.Count;
+                if (result.Count <= 0) { historyCount = -1; return null; }
+                historyCount = result.Count;
                 return result;
             }
             catch
             {
-                histBuyCount = -1;
+                historyCount = -1;
                 return null;
             }
         }
@@ -1065,21 +1065,21 @@ namespace MultiStrategy
 
         public static async Task<List<OpenOrders>> GetOpenOrdersFutures()
         {
-            buyCount = -1;
+            ordersCount = -1;
             string ts = await GenerateTimeStamp();
             string json = "recvWindow=60000&timestamp=" + ts;
             json += "&signature=" + GenerateSignature(Secret, json);
             string url = ApiUrlFut + "/fapi/v1/openOrders?" + json;
             string res = await SecretCodeRequest("", url, "GET");
             ErrorString = url + "\n" + res;
-            if (res == "[]") { buyCount = 0; return null; }
+            if (res == "[]") { ordersCount = 0; return null; }
             if (res.Length < 5) return null;
             if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) return null;
             try
             {
                 var result = JsonConvert.DeserializeObject<List<OpenOrders>>(res);
                 if (result == null) return null;
-                buyCount = result.Count;
+                ordersCount = result.Count;
                 return result;
             }
             catch
@@ -1341,26 +1341,26 @@ namespace MultiStrategy
 
         public static async Task<List<HistOrdersFutures>> GetHistoryFutures(string symbol)
         {
-            histBuyCount = -1;
+            historyCount = -1;
             string ts = await GenerateTimeStamp();
             string json = "symbol=" + symbol + "&timestamp=" + ts;
             json += "&signature=" + GenerateSignature(Secret, json);
             string url = ApiUrlFut + "/fapi/v1/userTrades?" + json;
             string res = await SecretCodeRequest("", url, "GET");
             ErrorString = url + "\n" + res;
-            if (res == "[]") { histBuyCount = 0; return null; }
-            if (res.Length < 5) { histBuyCount = -1; return null; }
-            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { histBuyCount = -1; return null; }
+            if (res == "[]") { historyCount = 0; return null; }
+            if (res.Length < 5) { historyCount = -1; return null; }
+            if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { historyCount = -1; return null; }
             try
             {
                 var result = JsonConvert.DeserializeObject<List<HistOrdersFutures>>(res);
-                if (result.Count <= 0) { histBuyCount = -1; return null; }
-                histBuyCount = result.Count;
+                if (result.Count <= 0) { historyCount = -1; return null; }
+                historyCount = result.Count;
                 return result;
             }
             catch
             {
-                histBuyCount = -1;
+                historyCount = -1;
                 return null;
             }
         }

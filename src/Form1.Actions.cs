@@ -86,9 +86,9 @@ namespace MultiStrategy
         private async Task <bool> CancellAll()
         {
             List<Binance.OpenOrders> ordersX = await Binance.GetOpenOrdersFutures();
-            // The list call reports failure through buyCount going negative rather than through
+            // The list call reports failure through ordersCount going negative rather than through
             // its return value, so that flag is checked before the list is used.
-            if (Binance.buyCount < 0)
+            if (Binance.ordersCount < 0)
             {
                 Savelog("Ошибка получения списка ордеров\n" + Binance.ErrorString + "\n", Color.Red);
                 return false;
@@ -126,7 +126,7 @@ namespace MultiStrategy
         private async Task<bool> CancellAllSymbol(string symbol)
         {
             List<Binance.OpenOrders> ordersX = await Binance.GetOpenOrdersFutures();
-            if (Binance.buyCount < 0)
+            if (Binance.ordersCount < 0)
             {
                 Savelog("Ошибка получения списка ордеров\n" + Binance.ErrorString + "\n", Color.Red);
                 return false;

@@ -34,9 +34,9 @@ namespace MultiStrategy
                 }
             if (isDemo) Savelog("!!!  Робот запущен в демо режиме  !!!\n", Color.Red);
 
-            // Failure is read from Binance.buyCount being negative, not from orders being null.
+            // Failure is read from Binance.ordersCount being negative, not from orders being null.
             orders = await Binance.GetOpenOrdersFutures();
-            if (Binance.buyCount < 0)
+            if (Binance.ordersCount < 0)
             {
                 Savelog("Ошибка получения списка ордеров\n" + Binance.ErrorString + "\n", Color.Red);
                 isCalc = false;
@@ -1643,15 +1643,15 @@ namespace MultiStrategy
                             double openOrderPrice = 0;
                             double totalVol = 0;
                             double minBuyPrice = 0;
-                            // histBuyCount below zero signals an error, and zero means an empty
+                            // historyCount below zero signals an error, and zero means an empty
                             // history.
                             List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                            if (Binance.histBuyCount < 0)
+                            if (Binance.historyCount < 0)
                             {
                                 Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                 continue;
                             }
-                            if (Binance.histBuyCount == 0)
+                            if (Binance.historyCount == 0)
                             {
                                 Savelog("Нет ордеров на истории\n", Color.Green);
                             }
@@ -1829,12 +1829,12 @@ namespace MultiStrategy
                             double totalVol = 0;
                             double minBuyPrice = 0;
                             List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                            if (Binance.histBuyCount < 0)
+                            if (Binance.historyCount < 0)
                             {
                                 Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                 continue;
                             }
-                            if (Binance.histBuyCount == 0)
+                            if (Binance.historyCount == 0)
                             {
                                 Savelog("Нет ордеров на истории\n", Color.Green);
                             }
@@ -2202,12 +2202,12 @@ namespace MultiStrategy
                             double totalVol = 0;
                             double minBuyPrice = 0;
                             List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                            if (Binance.histBuyCount < 0)
+                            if (Binance.historyCount < 0)
                             {
                                 Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                 continue;
                             }
-                            if (Binance.histBuyCount == 0)
+                            if (Binance.historyCount == 0)
                             {
                                 Savelog("Нет ордеров на истории\n", Color.Green);
                             }
@@ -2334,12 +2334,12 @@ namespace MultiStrategy
                             double totalVol = 0;
                             double minBuyPrice = 0;
                             List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                            if (Binance.histBuyCount < 0)
+                            if (Binance.historyCount < 0)
                             {
                                 Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                 continue;
                             }
-                            if (Binance.histBuyCount == 0)
+                            if (Binance.historyCount == 0)
                             {
                                 Savelog("Нет ордеров на истории\n", Color.Green);
                             }
@@ -2482,12 +2482,12 @@ namespace MultiStrategy
                                     double minBuyPrice = 0;
                                     long time = 0;
                                     List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                                    if (Binance.histBuyCount < 0)
+                                    if (Binance.historyCount < 0)
                                     {
                                         Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                         continue;
                                     }
-                                    if (Binance.histBuyCount <= 0)
+                                    if (Binance.historyCount <= 0)
                                     {
                                         Savelog("Нет ордеров на истории\n", Color.Green);
                                     }
@@ -2642,12 +2642,12 @@ namespace MultiStrategy
                                     double minBuyPrice = 0;
                                     long time = 0;
                                     List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                                    if (Binance.histBuyCount < 0)
+                                    if (Binance.historyCount < 0)
                                     {
                                         Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                         continue;
                                     }
-                                    if (Binance.histBuyCount <= 0)
+                                    if (Binance.historyCount <= 0)
                                     {
                                         Savelog("Нет ордеров на истории\n", Color.Green);
                                     }
@@ -2763,12 +2763,12 @@ namespace MultiStrategy
                                     // hold the add-on back.
                                     long time = 0;
                                     List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                                    if (Binance.histBuyCount < 0)
+                                    if (Binance.historyCount < 0)
                                     {
                                         Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                         continue;
                                     }
-                                    if (Binance.histBuyCount <= 0)
+                                    if (Binance.historyCount <= 0)
                                     {
                                         Savelog("Нет ордеров на истории\n", Color.Green);
                                     }
@@ -2871,12 +2871,12 @@ namespace MultiStrategy
 
                                     long time = 0;
                                     List<Binance.HistOrdersFutures> histOrd = await Binance.GetHistoryFutures(symbols[i]);
-                                    if (Binance.histBuyCount < 0)
+                                    if (Binance.historyCount < 0)
                                     {
                                         Savelog("Ошибка получения истории ордеров\n" + Binance.ErrorString + "\n", Color.DarkRed);
                                         continue;
                                     }
-                                    if (Binance.histBuyCount == 0)
+                                    if (Binance.historyCount == 0)
                                     {
                                         Savelog("Нет ордеров на истории\n", Color.Green);
                                     }

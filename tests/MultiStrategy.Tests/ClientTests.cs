@@ -87,9 +87,9 @@ namespace MultiStrategy.Tests
                 Assert.Equal("ok", Run(() => Binance.CancelOrder("BTCUSDT", long.Parse(id))));
                 Assert.Contains("-2011", Run(() => Binance.CancelOrder("BTCUSDT", long.Parse(id))));
                 Assert.Null(Run(() => Binance.GetOpenOrders()));
-                Assert.Equal(0, Binance.buyCount);
+                Assert.Equal(0, Binance.ordersCount);
                 Assert.Null(Run(() => Binance.GetHistory("BTCUSDT")));
-                Assert.Equal(0, Binance.histBuyCount);
+                Assert.Equal(0, Binance.historyCount);
 
                 Assert.Equal("", Run(() => Binance.SendOrder("BTCUSDT", "BUY", "LIMIT", 200, 99)));
                 Assert.Contains("insufficient balance", Binance.ErrorString);
@@ -108,7 +108,7 @@ namespace MultiStrategy.Tests
                 Assert.False(Run(() => Binance.GetBalancesAll()));
                 Assert.Contains("-1022", Binance.ErrorString);
                 Assert.Null(Run(() => Binance.GetHistory("BTCUSDT")));
-                Assert.Equal(-1, Binance.histBuyCount);
+                Assert.Equal(-1, Binance.historyCount);
             }
         }
 
@@ -173,7 +173,7 @@ namespace MultiStrategy.Tests
                 Assert.NotEqual("", Run(() => Binance.SendOrderMargin("BTCUSDT", "BUY", "LIMIT", 1, 101)));
                 Assert.Single(Run(() => Binance.GetHistoryMargin("BTCUSDT")));
                 Assert.Null(Run(() => Binance.GetHistory("BTCUSDT")));
-                Assert.Equal(0, Binance.histBuyCount);
+                Assert.Equal(0, Binance.historyCount);
             }
         }
     }
