@@ -80,7 +80,7 @@ namespace MultiStrategy
             // The local order list is cleared before the exchange call, so it is emptied even when
             // the cancel fails.
             if (ordersList != null) ordersList.Clear();
-            bool ord = await  CancellAll();
+            await CancellAll();
         }
 
         private async Task <bool> CancellAll()
@@ -97,8 +97,8 @@ namespace MultiStrategy
             {
                 for (int i = 0; i < ordersX.Count; i++)
                 {
-                    string way = await Binance.CancelOrderFutures(ordersX[i].Symbol, ordersX[i].ID);
-                    Savelog("Ордер " + ordersX[i].ID + " успешно отменен (отмена ордеров)\n" + "Результат - "+ way + "\n", Color.Green);
+                    string result = await Binance.CancelOrderFutures(ordersX[i].Symbol, ordersX[i].ID);
+                    Savelog("Ордер " + ordersX[i].ID + " успешно отменен (отмена ордеров)\n" + "Результат - "+ result + "\n", Color.Green);
                     // From the seventh cancel onward each request is followed by a half-second
                     // pause to slow the request rate; the form stays responsive during it.
                     if (i > 5) await Task.Delay(500);
@@ -113,7 +113,7 @@ namespace MultiStrategy
             {
                 for (int i = 0; i < ord.Count; i++)
                 {
-                    string way = await Binance.CancelOrderFutures(symbol, ord[i]);
+                    await Binance.CancelOrderFutures(symbol, ord[i]);
                     // The log prints the order ID as the result, since the cancel response is not
                     // used here.
                     Savelog("Ордер " +ord[i] + " успешно отменен (отмена ордеров)\n" + "Результат - "+ord[i] + "\n", Color.Green);
@@ -136,8 +136,8 @@ namespace MultiStrategy
                 for (int i = 0; i < ordersX.Count; i++)
                     if (ordersX[i].Symbol == symbol)
                     {
-                        string way = await Binance.CancelOrderFutures(ordersX[i].Symbol, ordersX[i].ID);
-                        Savelog("Ордер " + ordersX[i].ID + " успешно отменен, результат - "+way+"\n", Color.Green);
+                        string result = await Binance.CancelOrderFutures(ordersX[i].Symbol, ordersX[i].ID);
+                        Savelog("Ордер " + ordersX[i].ID + " успешно отменен, результат - "+result+"\n", Color.Green);
                         // The pause depends on the position in the full order list, not on how
                         // many orders for this pair were cancelled, so it can start before seven
                         // cancels.
@@ -172,12 +172,10 @@ namespace MultiStrategy
             try
             {
                 DataGridViewComboBoxColumn cbx = dataGridView1.Columns[0] as DataGridViewComboBoxColumn;
-                int pp = 0;
                 // Pairs missing from the combo column are added; those already there are kept once.
                 foreach (string s in symbolsAll)
                 {
                     if (!cbx.Items.Contains(s)) cbx.Items.Add(s);
-                    pp++;
                 }
                 // Existing rows are cleared before loading, so the file fully replaces the
                 // current table instead of merging with it.
@@ -303,7 +301,7 @@ namespace MultiStrategy
             Savelog("Снимаем все ордера...\n", Color.Green);
             // Orders are cancelled first so resting orders cannot fill against the positions while
             // they are being closed.
-            bool x = await CancellAll();
+            await CancellAll();
             Savelog("Закрываем все позиции...\n", Color.Green);
             pos = await Binance.GetOpenPosFutures();
             // As with orders, a negative posCount signals that fetching positions failed; trading

@@ -79,8 +79,7 @@ namespace MultiStrategy
             if (posList == null || posList.Count <= 0) posList.Add(" - нет отркытых позиций -");
             AddList2();
 
-            bool x = await Binance.GetBalancesAllFutures();
-            if (!x)
+            if (!await Binance.GetBalancesAllFutures())
             {
                 Savelog("Ошибка получения балансов\n" + Binance.ErrorString + "\n", Color.Red);
                 isCalc = false;
@@ -376,7 +375,7 @@ namespace MultiStrategy
                             if (period[i] <= 0) { Savelog("Период быстрой скользящей должен быть больше нуля: " + period[i] + "\n", Color.Red); continue; }
                             // The fast period is period[i], the slow period param1Entry and the
                             // signal period param2Entry, each truncated to int.
-                            int Fast = (int)(period[i]);
+                            int Fast = period[i];
                             int Slow = (int)(param1Entry[i]);
                             if (Slow <= 0) { Savelog("Период медленной скользящей должен быть больше нуля: " + Slow + "\n", Color.Red); continue; }
                             int Signal = (int)(param2Entry[i]);
@@ -564,7 +563,7 @@ namespace MultiStrategy
                     case "MACD":
                         {
                             if (period2[i] <= 0) { Savelog("Период быстрой скользящей должен быть больше нуля: " + period2[i] + "\n", Color.Red); continue; }
-                            int Fast = (int)(period2[i]);
+                            int Fast = period2[i];
                             int Slow = (int)(param1Exit[i]);
                             if (Slow <= 0) { Savelog("Период медленной скользящей должен быть больше нуля: " + Slow + "\n", Color.Red); continue; }
                             int Signal = (int)(param2Exit[i]);
@@ -623,7 +622,7 @@ namespace MultiStrategy
                 // pass.
                 if (!isOpenPos && isOpenOrders && isExitOnly[i] == true) {
                     Savelog("Запрет на открытие новых позиций, но есть ордера - снимаем их\n", Color.DarkRed);
-                    bool x5 = await CancellAllSymbol(symbols[i]);
+                    await CancellAllSymbol(symbols[i]);
                     continue;
                 }
                 // Exit-only with nothing open: there is nothing to manage.
@@ -893,8 +892,8 @@ namespace MultiStrategy
                             if (isResendOrder)
                             {
                                 Savelog("Снимаем ордер " + buyLimitID[0].ToString() + " для установки нового\n", Color.Brown);
-                                string ID = await Binance.CancelOrderFutures(symbols[i], buyLimitID[0]);
-                                Savelog("Ордер " + buyLimitID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + ID + "\n", Color.Green);
+                                string result = await Binance.CancelOrderFutures(symbols[i], buyLimitID[0]);
+                                Savelog("Ордер " + buyLimitID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + result + "\n", Color.Green);
                                 string ord = await Binance.SendOrderLIMITFutures(symbols[i], "BUY", "LIMIT", volume[i], entryPriceBuy);
                                 if (ord == "") { Savelog("Ошибка открытия покупки\n" + Binance.ErrorString + "\n", Color.Red); continue; }
                                 Savelog("Ордер успешно отправлен " + ord + "\n", Color.Blue);
@@ -948,8 +947,8 @@ namespace MultiStrategy
                             if (isResendOrder)
                             {
                                 Savelog("Снимаем ордер " + sellLimitID[0].ToString() + " для установки нового\n", Color.Brown);
-                                string ID = await Binance.CancelOrderFutures(symbols[i], sellLimitID[0]);
-                                Savelog("Ордер " + sellLimitID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + ID + "\n", Color.Green);
+                                string result = await Binance.CancelOrderFutures(symbols[i], sellLimitID[0]);
+                                Savelog("Ордер " + sellLimitID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + result + "\n", Color.Green);
                                 string ord = await Binance.SendOrderLIMITFutures(symbols[i], "SELL", "LIMIT", volume[i], entryPriceSell);
                                 if (ord == "") { Savelog("Ошибка открытия продажи\n" + Binance.ErrorString + "\n", Color.Red); continue; }
                                 Savelog("Ордер успешно отправлен " + ord + "\n", Color.Blue);
@@ -1012,8 +1011,8 @@ namespace MultiStrategy
                             if (isResendOrder && lastPrice <= entryPriceBuy)
                             {
                                 Savelog("Снимаем ордер " + buyStopID[0].ToString() + " для установки нового\n", Color.Brown);
-                                string ID = await Binance.CancelOrderFutures(symbols[i], buyStopID[0]);
-                                Savelog("Ордер " + buyStopID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + ID + "\n", Color.Green);
+                                string result = await Binance.CancelOrderFutures(symbols[i], buyStopID[0]);
+                                Savelog("Ордер " + buyStopID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + result + "\n", Color.Green);
                                 string ord = await Binance.SendOrderSTOPFutures(symbols[i], "BUY", volume[i], entryPriceBuy);
                                 if (ord == "") { Savelog("Ошибка открытия покупки\n" + Binance.ErrorString + "\n", Color.Red); continue; }
                                 Savelog("Ордер успешно отправлен " + ord + "\n", Color.Blue);
@@ -1074,8 +1073,8 @@ namespace MultiStrategy
                             if (isResendOrder && lastPrice >= entryPriceSell)
                             {
                                 Savelog("Снимаем ордер " + sellStopID[0].ToString() + " для установки нового\n", Color.Brown);
-                                string ID = await Binance.CancelOrderFutures(symbols[i], sellStopID[0]);
-                                Savelog("Ордер " + sellStopID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + ID + "\n", Color.Green);
+                                string result = await Binance.CancelOrderFutures(symbols[i], sellStopID[0]);
+                                Savelog("Ордер " + sellStopID[0].ToString() + " успешно отменен (отмена ордеров)\nРезультат - " + result + "\n", Color.Green);
                                 string ord = await Binance.SendOrderSTOPFutures(symbols[i], "SELL", volume[i], entryPriceSell);
                                 if (ord == "") { Savelog("Ошибка открытия продажи\n" + Binance.ErrorString + "\n", Color.Red); continue; }
                                 Savelog("Ордер успешно отправлен " + ord + "\n", Color.Blue);
@@ -1628,7 +1627,7 @@ namespace MultiStrategy
                                 // Add-on j is volume × martin^(j+1), floored to a multiple of the
                                 // lot step. Example: lot step 0.1, volume 1, martin 1.5 makes the
                                 // second add-on 2.25, floored to 2.2.
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             // When the position reaches the cap no more add-ons are allowed; the
@@ -1698,7 +1697,7 @@ namespace MultiStrategy
                             int numOrders = 0;
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j+1));
+                                double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                 accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -1718,7 +1717,7 @@ namespace MultiStrategy
                                             // Example with step 1 and multi 2: level 0 is 1%,
                                             // level 1 is 1+2 = 3%, level 2 is 1+2+4 = 7%. With an
                                             // anchor of 100 the buy prices are then 99, 97 and 93.
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         // For a long the averaging ladder sits below the anchor. A
                                         // summed step of 100% or more gives a price of zero or
@@ -1733,7 +1732,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d - kf;
                                         double prc = openOrderPrice * kf;
@@ -1815,7 +1814,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -1867,7 +1866,7 @@ namespace MultiStrategy
                             int numOrders = 0;
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                 accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -1880,7 +1879,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         // For a short the ladder sits above the anchor: with step
                                         // 1 and multi 2 from 100 the levels are 101, 103 and 107.
@@ -1894,7 +1893,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d + kf;
                                         double prc = openOrderPrice * kf;
@@ -1975,7 +1974,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -1996,7 +1995,7 @@ namespace MultiStrategy
                             int numOrders = 0;
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                 accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2009,7 +2008,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d - kf;
                                         double prc = openOrderPrice * kf;
@@ -2021,7 +2020,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d - kf;
                                         double prc = openOrderPrice * kf;
@@ -2083,7 +2082,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2103,7 +2102,7 @@ namespace MultiStrategy
                             int numOrders = 0;
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                 accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2116,7 +2115,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d + kf;
                                         double prc = openOrderPrice * kf;
@@ -2128,7 +2127,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d + kf;
                                         double prc = openOrderPrice * kf;
@@ -2187,7 +2186,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2237,7 +2236,7 @@ namespace MultiStrategy
                             int numOrders = 0;
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                 accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2250,7 +2249,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         // For a long pyramid the levels rise: with step 1 and
                                         // multi 2 from 100 they are 101, 103 and 107.
@@ -2264,7 +2263,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d + kf;
                                         double prc = openOrderPrice * kf;
@@ -2319,7 +2318,7 @@ namespace MultiStrategy
 
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                 fullVol += Math.Abs(count);
                             }
                             if (fullPos >= fullVol)
@@ -2369,7 +2368,7 @@ namespace MultiStrategy
                             int numOrders = 0;
                             for (int j = 0; j < addBuyCount[i]; j++)
                             {
-                                double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                 accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2382,7 +2381,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         // For a short pyramid the levels fall: 99, 97 and 93 from
                                         // 100 with the same settings.
@@ -2396,7 +2395,7 @@ namespace MultiStrategy
                                         double kf = 0;
                                         for (int k = 0; k <= j; k++)
                                         {
-                                            kf = kf + (((double)addBuyStep[i]) / 100) * Math.Pow(addBuyMulti[i], (double)(k));
+                                            kf = kf + (addBuyStep[i] / 100) * Math.Pow(addBuyMulti[i], k);
                                         }
                                         kf = 1d - kf;
                                         double prc = openOrderPrice * kf;
@@ -2530,7 +2529,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2548,7 +2547,7 @@ namespace MultiStrategy
                                     int numOrders = 0;
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                         accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2628,7 +2627,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2688,7 +2687,7 @@ namespace MultiStrategy
                                     int numOrders = 0;
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                         accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2798,7 +2797,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2814,7 +2813,7 @@ namespace MultiStrategy
                                     int numOrders = 0;
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                         accVol = Math.Round(accVol - buyMartinVol, 10);
 
@@ -2904,7 +2903,7 @@ namespace MultiStrategy
 
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], (double)(j + 1))) / Binance.precision[symbols[i]] + 1e-9);
+                                        double count = Binance.precision[symbols[i]] * Math.Floor((volume[i] * Math.Pow(martin[i], j + 1)) / Binance.precision[symbols[i]] + 1e-9);
                                         fullVol += Math.Abs(count);
                                     }
                                     if (fullPos >= fullVol)
@@ -2919,7 +2918,7 @@ namespace MultiStrategy
                                     int numOrders = 0;
                                     for (int j = 0; j < addBuyCount[i]; j++)
                                     {
-                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], (double)(j + 1));
+                                        double buyMartinVol = volume[i] * Math.Pow(martin[i], j + 1);
 
                                         accVol = Math.Round(accVol - buyMartinVol, 10);
 
