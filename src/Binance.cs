@@ -248,8 +248,8 @@ namespace MultiStrategy
                 return null;
             }
         }
-        public static Dictionary<string, string> details = new Dictionary<string, string>();
-        public static Dictionary<string, string> details2 = new Dictionary<string, string>();
+        public static Dictionary<string, string> quoteAssets = new Dictionary<string, string>();
+        public static Dictionary<string, string> baseAssets = new Dictionary<string, string>();
         public static Dictionary<string, double> precision = new Dictionary<string, double>();
         public static Dictionary<string, double> price_precision = new Dictionary<string, double>();
         public static Dictionary<string, double> min = new Dictionary<string, double>();
@@ -290,7 +290,6 @@ namespace MultiStrategy
             {
                 var result = JsonConvert.DeserializeObject<AccountInfo>(res);
                 if (result.Balance.Count <= 0) { ErrorString = url + "\n" + res; return null; }
-                Dictionary<string, double> depoX = new Dictionary<string, double>();
                 Dictionary<string, double> depoX2 = new Dictionary<string, double>();
                 for (int i = 0; i < result.Balance.Count; i++)
                 {
@@ -318,7 +317,6 @@ namespace MultiStrategy
             {
                 var result = JsonConvert.DeserializeObject<AccountInfo>(res);
                 if (result.Balance.Count <= 0) { ErrorString = url + "\n" + res; return null; }
-                Dictionary<string, double> depoX = new Dictionary<string, double>();
                 Dictionary<string, double> depoX2 = new Dictionary<string, double>();
                 for (int i = 0; i < result.Balance.Count; i++)
                 {
@@ -347,12 +345,12 @@ namespace MultiStrategy
             {
                 // The tables are nulled on failure rather than left stale. The order methods then
                 // fail on precision.ContainsKey instead of trading on old rules.
-                precision = null; details = null; details2 = null; price_precision = null; min = null; minNotional = null;
+                precision = null; quoteAssets = null; baseAssets = null; price_precision = null; min = null; minNotional = null;
                 return false;
             }
-            if (res.Substring(0, 5) == "ERROR") { precision = null; details = null; details2 = null; price_precision = null; min = null; minNotional = null; return false; }
-            Dictionary<string, string> symbols2 = new Dictionary<string, string>();
-            Dictionary<string, string> symbols3 = new Dictionary<string, string>();
+            if (res.Substring(0, 5) == "ERROR") { precision = null; quoteAssets = null; baseAssets = null; price_precision = null; min = null; minNotional = null; return false; }
+            Dictionary<string, string> quoteAssets2 = new Dictionary<string, string>();
+            Dictionary<string, string> baseAssets2 = new Dictionary<string, string>();
             Dictionary<string, double> precision2 = new Dictionary<string, double>();
             Dictionary<string, double> price_precision2 = new Dictionary<string, double>();
             Dictionary<string, double> min2 = new Dictionary<string, double>();
@@ -360,13 +358,13 @@ namespace MultiStrategy
             try
             {
                 var result = JsonConvert.DeserializeObject<InfoX>(res);
-                if (result.Symbols.Count <= 0) { details = null; precision = null; price_precision = null; details2 = null; min = null; minNotional = null; return false; }
+                if (result.Symbols.Count <= 0) { quoteAssets = null; precision = null; price_precision = null; baseAssets = null; min = null; minNotional = null; return false; }
                 for (int i = 0; i < result.Symbols.Count; i++)
                 {
                     // Add throws on a duplicate symbol. The catch below then nulls every table and
                     // the method returns false.
-                    symbols2.Add(result.Symbols[i].Symbol, result.Symbols[i].Depo);
-                    symbols3.Add(result.Symbols[i].Symbol, result.Symbols[i].Base);
+                    quoteAssets2.Add(result.Symbols[i].Symbol, result.Symbols[i].Depo);
+                    baseAssets2.Add(result.Symbols[i].Symbol, result.Symbols[i].Base);
                     for (int j = 0; j < result.Symbols[i].Filter.Count; j++)
                     {
                         // LOT_SIZE provides both the quantity step and the minimum quantity. A
@@ -377,10 +375,10 @@ namespace MultiStrategy
                         if (result.Symbols[i].Filter[j].Type == "MIN_NOTIONAL") minNotional2.Add(result.Symbols[i].Symbol, result.Symbols[i].Filter[j].MinNotional);
                     }
                 }
-                details = symbols2;
+                quoteAssets = quoteAssets2;
                 precision = precision2;
                 price_precision = price_precision2;
-                details2 = symbols3;
+                baseAssets = baseAssets2;
                 min = min2;
                 minNotional = minNotional2;
                 
@@ -389,10 +387,10 @@ namespace MultiStrategy
             }
             catch
             {
-                details = null;
+                quoteAssets = null;
                 precision = null;
                 price_precision = null;
-                details2 = null;
+                baseAssets = null;
                 min = null;
                 minNotional = null;
                 return false;
@@ -500,7 +498,6 @@ namespace MultiStrategy
             // Empty inner arrays are cut from the JSON before deserializing, so every level passed
             // on has both a price and a quantity.
             res = res.Replace(",[]", "");
-            Dictionary<string, double> symbols2 = new Dictionary<string, double>();
             var result = JsonConvert.DeserializeObject<LevelII>(res);
             // A missing or empty side on either book counts as no data. Callers get null, never a
             // one-sided book.
@@ -509,16 +506,16 @@ namespace MultiStrategy
             for (int i = 0; i < result.Bids.Count; i++)
             {
                 Quote x = new Quote();
-                x.Quantity = (result.Bids[i][1]);
-                x.Rate = (result.Bids[i][0]);
+                x.Quantity = result.Bids[i][1];
+                x.Rate = result.Bids[i][0];
                 buy.Add(x);
             }
             List<Quote> sell = new List<Quote>();
             for (int i = 0; i < result.Asks.Count; i++)
             {
                 Quote x = new Quote();
-                x.Quantity = (result.Asks[i][1]);
-                x.Rate = (result.Asks[i][0]);
+                x.Quantity = result.Asks[i][1];
+                x.Rate = result.Asks[i][0];
                 sell.Add(x);
             }
             Depth dpt = new Depth();
@@ -995,17 +992,17 @@ namespace MultiStrategy
             {
                 // The short-reply branch leaves Futures as it was, while the other failure
                 // branches set it to null.
-                precision = null; details = null; details2 = null; price_precision = null; min = null;
+                precision = null; quoteAssets = null; baseAssets = null; price_precision = null; min = null;
                 minNotional = null; multiUp = null; multiDown = null;
                 return false;
             }
             if (res.Substring(0, 5) == "ERROR") {
-                precision = null; details = null; details2 = null; price_precision = null; min = null;
+                precision = null; quoteAssets = null; baseAssets = null; price_precision = null; min = null;
                 minNotional = null; Futures = null; multiUp = null; multiDown = null;
                 return false;
             }
-            Dictionary<string, string> symbols2 = new Dictionary<string, string>();
-            Dictionary<string, string> symbols3 = new Dictionary<string, string>();
+            Dictionary<string, string> quoteAssets2 = new Dictionary<string, string>();
+            Dictionary<string, string> baseAssets2 = new Dictionary<string, string>();
             Dictionary<string, double> precision2 = new Dictionary<string, double>();
             Dictionary<string, double> price_precision2 = new Dictionary<string, double>();
             Dictionary<string, double> min2 = new Dictionary<string, double>();
@@ -1016,11 +1013,11 @@ namespace MultiStrategy
             try
             {
                 var result = JsonConvert.DeserializeObject<InfoX>(res);
-                if (result.Symbols.Count <= 0) { details = null; precision = null; price_precision = null; details2 = null; min = null; minNotional = null; Futures = null; multiUp = null; multiDown = null; return false; }
+                if (result.Symbols.Count <= 0) { quoteAssets = null; precision = null; price_precision = null; baseAssets = null; min = null; minNotional = null; Futures = null; multiUp = null; multiDown = null; return false; }
                 for (int i = 0; i < result.Symbols.Count; i++)
                 {
-                    symbols2.Add(result.Symbols[i].Symbol, result.Symbols[i].Depo);
-                    symbols3.Add(result.Symbols[i].Symbol, result.Symbols[i].Base);
+                    quoteAssets2.Add(result.Symbols[i].Symbol, result.Symbols[i].Depo);
+                    baseAssets2.Add(result.Symbols[i].Symbol, result.Symbols[i].Base);
                     str.Add(result.Symbols[i].Symbol);
                     for (int j = 0; j < result.Symbols[i].Filter.Count; j++)
                     {
@@ -1036,10 +1033,10 @@ namespace MultiStrategy
                         }
                     }
                 }
-                details = symbols2;
+                quoteAssets = quoteAssets2;
                 precision = precision2;
                 price_precision = price_precision2;
-                details2 = symbols3;
+                baseAssets = baseAssets2;
                 min = min2;
                 minNotional = minNotional2;
                 Futures = str;
@@ -1049,10 +1046,10 @@ namespace MultiStrategy
             }
             catch
             {
-                details = null;
+                quoteAssets = null;
                 precision = null;
                 price_precision = null;
-                details2 = null;
+                baseAssets = null;
                 min = null;
                 minNotional = null;
                 Futures = null;
@@ -1329,8 +1326,7 @@ namespace MultiStrategy
             if (res.Substring(0, 5) == "ERROR" || res.Contains("\"code\"")) { ErrorString = url + "\n" + res; return null; }
             try
             {
-                var candles2 = JsonConvert.DeserializeObject<QuoteFutures>(res);
-                return candles2;
+                return JsonConvert.DeserializeObject<QuoteFutures>(res);
             }
             catch
             {
@@ -1404,12 +1400,12 @@ namespace MultiStrategy
             if (res.Substring(0, 5) == "ERROR") { ErrorString = url + "\n" + res; return null; }
             try
             {
-                var candles2 = JsonConvert.DeserializeObject<List<MarkPrice>>(res);
-                if (candles2 == null || candles2.Count<=0) return null;
+                var prices = JsonConvert.DeserializeObject<List<MarkPrice>>(res);
+                if (prices == null || prices.Count<=0) return null;
                 Dictionary<string, double> data = new Dictionary<string, double>();
-                for (int i = 0; i < candles2.Count; i++)
+                for (int i = 0; i < prices.Count; i++)
                 {
-                    data.Add(candles2[i].symbol, candles2[i].Price);
+                    data.Add(prices[i].symbol, prices[i].Price);
                 }
                 return data;
             }
