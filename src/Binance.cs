@@ -229,7 +229,7 @@ namespace MultiStrategy
             return result;
         }
 
-        public static async Task<List<Quotes>> GetQoutes()
+        public static async Task<List<Quotes>> GetQuotes()
         {
             string json = "";
             string url = ApiUrl + "/api/v3/ticker/bookTicker";
@@ -1493,7 +1493,7 @@ namespace MultiStrategy
             [JsonProperty("baseAsset")]
             public string Base { get; set; }
             [JsonProperty("baseAssetPrecision")]
-            public int Pricission { get; set; }
+            public int BasePrecision { get; set; }
             [JsonProperty("filters")]
             public List<Filter> Filter { get; set; }
         }

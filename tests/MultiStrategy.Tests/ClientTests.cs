@@ -34,7 +34,7 @@ namespace MultiStrategy.Tests
                 Assert.Equal(0.01, Binance.price_precision["ETHUSDT"]);
                 Assert.Equal(5, Binance.minNotional["BTCUSDT"]);
 
-                var quotes = Run(() => Binance.GetQoutes());
+                var quotes = Run(() => Binance.GetQuotes());
                 Assert.Equal(new double?[] { 100, 50 }, quotes.Select(q => q.BidPrice));
                 Assert.Equal(100.01, quotes[0].AskPrice.Value, 9);
 
