@@ -56,9 +56,9 @@ namespace MultiStrategy
         // Таблица, с которой запущен робот, сохраняется рядом с программой.
         string tablefile = Path.Combine(Application.StartupPath, "table.option");
 
-        public delegate void AddList1Delegate();
-        public delegate void AddList2Delegate();
-        public delegate void AddList3Delegate();
+        public delegate void ShowOrdersDelegate();
+        public delegate void ShowPositionsDelegate();
+        public delegate void ShowBalancesDelegate();
         public delegate void SavelogDelegate(string text, Color color);
 
         public Form1()

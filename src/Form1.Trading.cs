@@ -57,7 +57,7 @@ namespace MultiStrategy
                     }
                 }
             if (orders == null || orders.Count <= 0) ordersList.Add(" - нет отркытых ордеров -");
-            AddList1();
+            ShowOrders();
 
             pos = await Binance.GetOpenPosFutures();
             if (Binance.posCount < 0)
@@ -77,7 +77,7 @@ namespace MultiStrategy
                     }
                 }
             if (posList == null || posList.Count <= 0) posList.Add(" - нет отркытых позиций -");
-            AddList2();
+            ShowPositions();
 
             if (!await Binance.GetBalancesAllFutures())
             {
@@ -86,7 +86,7 @@ namespace MultiStrategy
                 return;
             }
             if (Binance.FuturesDepo == null) Binance.FuturesDepo.Add(" - нет активных балансов - ");
-            AddList3();
+            ShowBalances();
 
             // Mark prices are fetched once for all symbols and later scale each pair's allowed
             // price band; an empty result stops the whole pass.

@@ -318,13 +318,13 @@ namespace MultiStrategy
             }
         }
 
-        public void AddList1()
+        public void ShowOrders()
         {
             // This can be called from the trading thread. Invoke runs the refresh synchronously on
             // the UI thread, since the list box may only be touched there.
             if (InvokeRequired)
             {
-                Invoke(new AddList1Delegate(AddList1));
+                Invoke(new ShowOrdersDelegate(ShowOrders));
                 return;
             }
             // BeginUpdate and EndUpdate stop the list box from redrawing after each added item.
@@ -341,12 +341,12 @@ namespace MultiStrategy
             listBox1.EndUpdate();
         }
 
-        public void AddList2()
+        public void ShowPositions()
         {
-            // Same marshaling to the UI thread as AddList1, for the positions box.
+            // Same marshaling to the UI thread as ShowOrders, for the positions box.
             if (InvokeRequired)
             {
-                Invoke(new AddList2Delegate(AddList2));
+                Invoke(new ShowPositionsDelegate(ShowPositions));
                 return;
             }
             listBox2.BeginUpdate();
@@ -362,12 +362,12 @@ namespace MultiStrategy
             listBox2.EndUpdate();
         }
 
-        public void AddList3()
+        public void ShowBalances()
         {
             // Same marshaling to the UI thread, for the balances box.
             if (InvokeRequired)
             {
-                Invoke(new AddList3Delegate(AddList3));
+                Invoke(new ShowBalancesDelegate(ShowBalances));
                 return;
             }
             listBox3.BeginUpdate();
