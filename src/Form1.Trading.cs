@@ -47,13 +47,13 @@ namespace MultiStrategy
                 {
                     for (int i = 0; i < orders.Count; i++)
                     {
-                        double vol = orders[i].Price;
+                        double price = orders[i].Price;
                         // Types STOP and STOP_MARKET show their trigger price; every other type shows Price.
-                        if (orders[i].Type.ToUpper() == "STOP" || orders[i].Type.ToUpper() == "STOP_MARKET") vol = orders[i].StopPrice;
+                        if (orders[i].Type.ToUpper() == "STOP" || orders[i].Type.ToUpper() == "STOP_MARKET") price = orders[i].StopPrice;
                         // The custom format "0." followed by many '#' prints fixed-point with only
                         // the decimals the number has, so small prices such as 0.00001 do not
                         // appear in exponent form.
-                        ordersList.Add(orders[i].Symbol + " - " + orders[i].Side + " " + orders[i].Type + " по цене " + vol.ToString("0." + new string('#', 339)) + " объемом " + (orders[i].Quantity).ToString("0." + new string('#', 339)));
+                        ordersList.Add(orders[i].Symbol + " - " + orders[i].Side + " " + orders[i].Type + " по цене " + price.ToString("0." + new string('#', 339)) + " объемом " + (orders[i].Quantity).ToString("0." + new string('#', 339)));
                     }
                 }
             if (orders == null || orders.Count <= 0) ordersList.Add(" - нет отркытых ордеров -");
